@@ -1,0 +1,12 @@
+namespace TalleZa.Shared.Model
+{
+    /// <summary>
+    /// Not referenced by the other shown files.
+    /// </summary>
+    public class TodoItem
+    {
+        public int Id { get; set; }
+        public string? Name { get; set; }
+        public bool IsComplete { get; set; }
+    }
+}
