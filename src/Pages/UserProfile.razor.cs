@@ -150,7 +150,7 @@ namespace TalleZa.Shared.Pages
              {
                  try 
                  {
-                     await PostService.DeletePostAsync(post.Id, createLog: true);
+                     await PostService.DeletePostAsync(post.Id, deleteImages: true);
                      
                      // Decrement count/limit
                      await UserService.DecrementPostCountAsync(currentUser!.Id);
@@ -208,7 +208,7 @@ namespace TalleZa.Shared.Pages
                  await UserService.IncrementPostCountAsync(currentUser!.Id);
 
                  // 4. Delete Old Post (Repost = Replace)
-                 await PostService.DeletePostAsync(post.Id, createLog: false);
+                 await PostService.DeletePostAsync(post.Id, deleteImages: false);
                  await UserService.DecrementPostCountAsync(currentUser!.Id);
                  
                  // 5. Update UI
@@ -307,7 +307,7 @@ namespace TalleZa.Shared.Pages
                  var createdPost = await PostService.CreatePostAsync(newPost); 
                  await UserService.IncrementPostCountAsync(currentUser!.Id);
 
-                 await PostService.DeletePostAsync(postToBoost.Id, createLog: false);
+                 await PostService.DeletePostAsync(postToBoost.Id, deleteImages: false);
                  await UserService.DecrementPostCountAsync(currentUser!.Id);
                  
                  myPosts.Remove(postToBoost);

@@ -28,6 +28,7 @@ namespace TalleZa.Shared.Services
 
         // Settings
         public const string AdminExpiryDaysCollectionId = "admin_expiry_days";
+        public const string BoostTopConfigId = "boost_top";
         /// <summary>
         /// Days a paid membership lasts, for example 30 days from the date of upgrade.
         /// </summary>

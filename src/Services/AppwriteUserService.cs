@@ -718,7 +718,7 @@ public class AppwriteUserService : IUserService
         }
     }
 
-    public async Task<(double Price, int Days)> GetBoostTopConfigAsync()
+    public async Task<(double Price, int ExpiryDays)> GetBoostTopConfigAsync()
     {
         try
         {

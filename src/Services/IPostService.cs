@@ -10,7 +10,7 @@ namespace TalleZa.Shared.Services
     public interface IPostService
     {
         Task<List<Post>> GetAllPostsAsync();
-        Task<List<Post>> SearchPostsAsync(string categoryId, string location, string query, string type = null, string? filter1 = null, string? filter2 = null, string? filter3 = null, string? filter4 = null, string? filter5 = null, decimal? minPrice = null, decimal? maxPrice = null, int limit = 100, int offset = 0);
+        Task<List<Post>> SearchPostsAsync(string categoryId, string location = null, string searchQuery = null, string filterType = null, string? filter1 = null, string? filter2 = null, string? filter3 = null, string? filter4 = null, string? filter5 = null, decimal? minPrice = null, decimal? maxPrice = null, int limit = 100, int offset = 0);
         Task<Post> GetPostByIdAsync(string postId);
         Task<List<Post>> GetPostsByIdsAsync(List<string> postIds);
         Task<Post> CreatePostAsync(Post post);

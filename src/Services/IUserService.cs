@@ -38,6 +38,6 @@ namespace TalleZa.Shared.Services
         /// <summary>
         /// Returns the price and the number of days for boosting a post to the top.
         /// </summary>
-        Task<(double price, int days)> GetBoostTopConfigAsync();
+        Task<(double Price, int ExpiryDays)> GetBoostTopConfigAsync();
     }
 }
