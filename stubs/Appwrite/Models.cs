@@ -1,0 +1,60 @@
+// Stand-in for the Appwrite .NET SDK's models and enums: only the members that the services read.
+namespace Appwrite.Models
+{
+    public class User
+    {
+        public string Id { get; set; } = "";
+        public string Name { get; set; } = "";
+        public string Email { get; set; } = "";
+    }
+
+    public class Session
+    {
+        public string Id { get; set; } = "";
+        public string UserId { get; set; } = "";
+    }
+
+    public class Token
+    {
+        public string Id { get; set; } = "";
+        public string UserId { get; set; } = "";
+    }
+
+    public class Document
+    {
+        public string Id { get; set; } = "";
+        public Dictionary<string, object> Data { get; set; } = new();
+    }
+
+    public class DocumentList
+    {
+        public long Total { get; set; }
+        public List<Document> Documents { get; set; } = new();
+    }
+
+    public class File
+    {
+        public string Id { get; set; } = "";
+        public string BucketId { get; set; } = "";
+        public string Name { get; set; } = "";
+        public string MimeType { get; set; } = "";
+    }
+
+    public class Execution
+    {
+        public string Id { get; set; } = "";
+        public Appwrite.Enums.ExecutionStatus Status { get; set; }
+        public string ResponseBody { get; set; } = "";
+    }
+}
+
+namespace Appwrite.Enums
+{
+    public enum ExecutionStatus
+    {
+        Waiting,
+        Processing,
+        Completed,
+        Failed
+    }
+}

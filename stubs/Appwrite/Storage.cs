@@ -1,0 +1,77 @@
+// Stand-in for the Appwrite .NET SDK's Storage and Functions services, on the in-memory Server.
+using System.Text.Json;
+using Appwrite.Enums;
+using Appwrite.Models;
+
+namespace Appwrite
+{
+    public class Storage
+    {
+        private readonly Client _client;
+
+        public Storage(Client client)
+        {
+            _client = client;
+        }
+
+        public Task<Models.File> CreateFile(string bucketId, string fileId, InputFile file, List<string>? permissions = null)
+        {
+            lock (Server.Lock)
+            {
+                var id = fileId == ID.Unique() ? Server.NewId() : fileId;
+                Server.Files[bucketId + "/" + id] = file.Bytes;
+                return Task.FromResult(new Models.File { Id = id, BucketId = bucketId, Name = file.Filename, MimeType = file.MimeType });
+            }
+        }
+
+        public Task<object> DeleteFile(string bucketId, string fileId)
+        {
+            lock (Server.Lock)
+            {
+                if (!Server.Files.Remove(bucketId + "/" + fileId)) throw NotFound();
+                return Task.FromResult<object>(new object());
+            }
+        }
+
+        public Task<byte[]> GetFileView(string bucketId, string fileId)
+        {
+            lock (Server.Lock)
+                return Task.FromResult(Server.Files.TryGetValue(bucketId + "/" + fileId, out var bytes) ? bytes : throw NotFound());
+        }
+
+        private static AppwriteException NotFound() =>
+            new("The requested file could not be found.", 404, "storage_file_not_found");
+    }
+
+    public class Functions
+    {
+        /// <summary>The id under which the project's password function is deployed.</summary>
+        public const string PasswordFunctionId = "YOUR_PASSWORD_FUNCTION_ID";
+
+        private readonly Client _client;
+
+        public Functions(Client client)
+        {
+            _client = client;
+        }
+
+        /// <summary>Runs the password function: sets the password of the body's userId to its newPassword.</summary>
+        public Task<Execution> CreateExecution(string functionId, string? body = null, bool? xasync = null)
+        {
+            if (functionId != PasswordFunctionId)
+                throw new AppwriteException("Function with the requested ID could not be found.", 404, "function_not_found");
+
+            lock (Server.Lock)
+            {
+                var args = (Dictionary<string, object?>)Server.Normalize(JsonDocument.Parse(body ?? "{}").RootElement)!;
+                var account = Server.Accounts.FirstOrDefault(a => a.Id == args.GetValueOrDefault("userId")?.ToString());
+                var password = args.GetValueOrDefault("newPassword")?.ToString();
+                if (account == null || string.IsNullOrEmpty(password))
+                    return Task.FromResult(new Execution { Id = Server.NewId(), Status = ExecutionStatus.Failed, ResponseBody = "{\"success\":false,\"error\":\"user not found\"}" });
+
+                account.Password = password;
+                return Task.FromResult(new Execution { Id = Server.NewId(), Status = ExecutionStatus.Completed, ResponseBody = "{\"success\":true}" });
+            }
+        }
+    }
+}
