@@ -42,6 +42,7 @@ namespace Appwrite
         public static string GreaterThanEqual(string attribute, object value) => Make("greaterThanEqual", attribute, value);
         public static string LessThanEqual(string attribute, object value) => Make("lessThanEqual", attribute, value);
         public static string Search(string attribute, string value) => Make("search", attribute, value);
+        public static string Contains(string attribute, object value) => Make("contains", attribute, value);
         public static string OrderDesc(string attribute) => Make("orderDesc", attribute, null);
         public static string Limit(int limit) => Make("limit", null, limit);
         public static string Offset(int offset) => Make("offset", null, offset);

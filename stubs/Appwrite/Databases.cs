@@ -33,11 +33,12 @@ namespace Appwrite
 
                     docs = method switch
                     {
-                        "equal" => docs.Where(d => values.Any(v => Matches(d.GetValueOrDefault(attribute), v))),
-                        "notEqual" => docs.Where(d => !Matches(d.GetValueOrDefault(attribute), first)),
+                        "equal" => docs.Where(d => values.Any(v => Compare(d.GetValueOrDefault(attribute), v) == 0)),
+                        "notEqual" => docs.Where(d => Compare(d.GetValueOrDefault(attribute), first) != 0),
                         "greaterThan" => docs.Where(d => Compare(d.GetValueOrDefault(attribute), first) > 0),
                         "greaterThanEqual" => docs.Where(d => Compare(d.GetValueOrDefault(attribute), first) >= 0),
                         "lessThanEqual" => docs.Where(d => Compare(d.GetValueOrDefault(attribute), first) <= 0),
+                        "contains" => docs.Where(d => d.GetValueOrDefault(attribute) is List<object?> list && values.Any(v => list.Any(item => Compare(item, v) == 0))),
                         "search" => docs.Where(d => SearchMatches(d.GetValueOrDefault(attribute), first?.ToString() ?? "")),
                         "orderDesc" => docs.OrderByDescending(d => d.GetValueOrDefault(attribute), Comparer<object?>.Create((a, b) => Compare(a, b) ?? 0)),
                         _ => docs
@@ -113,10 +114,6 @@ namespace Appwrite
 
         private static Document ToDocument(Dictionary<string, object?> data) =>
             new() { Id = data["$id"]!.ToString()!, Data = new Dictionary<string, object>(data!) };
-
-        /// <summary>A list attribute matches when any of its items does.</summary>
-        private static bool Matches(object? value, object? wanted) =>
-            value is List<object?> list ? list.Any(item => Compare(item, wanted) == 0) : Compare(value, wanted) == 0;
 
         /// <summary>Numbers as numbers, dates as dates, other text by ordinal; null where they can't be compared.</summary>
         private static int? Compare(object? a, object? b)
