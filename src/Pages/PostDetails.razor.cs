@@ -452,7 +452,7 @@ namespace TalleZa.Shared.Pages
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            UserService.OnChange += StateHasChanged;
+            UserService.OnChange += OnUserChanged;
             post = await PostService.GetPostByIdAsync(Id);
             if (post != null)
             {
@@ -474,9 +474,12 @@ namespace TalleZa.Shared.Pages
         }
 
 
+        // The user service is shared, so its event can come from another circuit's thread.
+        void OnUserChanged() => InvokeAsync(StateHasChanged);
+
         public void Dispose()
         {
-            UserService.OnChange -= StateHasChanged;
+            UserService.OnChange -= OnUserChanged;
         }
 
         /// <summary>
