@@ -1,34 +1,62 @@
+using Bunit;
 using TalleZa.Shared.Model;
+using TalleZa.Shared.Pages;
 
 namespace TalleZa.Tests;
 
 public class AccountTests
 {
     [Fact]
-    public async Task J05_Register_CreatesProfileAndSignsIn_UsedEmailRefused()
+    public async Task J05_Register_RefusesBadFields_ThenSignsInAndGoesHome()
     {
-        var backend = new Backend();
+        using var site = new Site();
+        await site.SignUpAsync("Taken", "taken@example.com");
+        await site.Users.LogoutAsync();
+        var page = site.Render<Register>();
+        string Error() { page.Find("button[type=submit], button.w-full").Click(); return page.Markup; }
 
-        var user = await backend.Users.RegisterAsync(new User { Name = "Asha", Email = "asha@example.com", Password = "secret123", Phone = "9876543210" });
+        Assert.Contains("Please fill in all fields.", Error());
+        page.Find("#name").Change("Asha");
+        page.Find("#email-address").Change("taken@example.com");
+        page.Find("#password").Change("short");
+        page.Find("#phone").Change("12345");
+        Assert.Contains("Please enter a valid 10-digit phone number.", Error());
+        page.Find("#phone").Change("9876543210");
+        Assert.Contains("You must agree to the Terms of Use and Privacy Policy.", Error());
+        page.Find("#terms").Change(true);
+        Assert.Contains("Password must be at least 8 characters.", Error());
+        page.Find("#password").Change("secret123");
+        Assert.Contains("already exists", Error());
 
-        Assert.Equal("Asha", backend.Users.CurrentUser!.Name);
-        Assert.Equal(MembershipType.Free, user!.Membership);
-        Assert.Equal("9876543210", (await backend.Users.GetUserAsync(user.Id))!.Phone);
-        var used = await Assert.ThrowsAsync<Appwrite.AppwriteException>(() =>
-            backend.Users.RegisterAsync(new User { Name = "Other", Email = "asha@example.com", Password = "another123" }));
-        Assert.Equal(409, used.Code);
+        page.Find("#email-address").Change("asha@example.com");
+        page.Find("button.w-full").Click();
+        page.WaitForAssertion(() => Assert.Equal("http://localhost/", site.Navigation.Uri));
+        Assert.Equal("Asha", site.Users.CurrentUser!.Name);
+        Assert.Contains("Account created successfully!", site.Snackbars);
     }
 
     [Fact]
-    public async Task J06_Login_RightPairSignsIn_WrongPasswordRefused()
+    public async Task J06_Login_WrongPairRefused_RememberMeSavesAndPrefills_ReturnUrlFollowed()
     {
-        var backend = new Backend();
-        await backend.Users.RegisterAsync(new User { Name = "Ravi", Email = "ravi@example.com", Password = "secret123" });
-        await backend.Users.LogoutAsync();
+        using var site = new Site();
+        await site.SignUpAsync("Ravi");
+        await site.Users.LogoutAsync();
+        site.Navigation.NavigateTo("/login?returnUrl=%2Fchat");
+        var page = site.Render<Login>();
 
-        Assert.Null(await backend.Users.LoginAsync("ravi@example.com", "wrong-pass"));
-        Assert.Null(backend.Users.CurrentUser);
-        var user = await backend.Users.LoginAsync("ravi@example.com", "secret123");
-        Assert.Equal("Ravi", user!.Name);
+        page.Find("#email-address").Change("ravi@example.com");
+        page.Find("#password").Change("wrong-pass");
+        page.Find("button.w-full").Click();
+        page.WaitForAssertion(() => Assert.Contains("Invalid login attempt.", page.Markup));
+
+        page.Find("#password").Change("secret123");
+        page.Find("#remember-me").Change(true);
+        page.Find("button.w-full").Click();
+        page.WaitForAssertion(() => Assert.Equal("http://localhost/chat", site.Navigation.Uri));
+        Assert.Equal(("ravi@example.com", "secret123"), site.Credentials.Saved);
+
+        var again = site.Render<Login>();
+        Assert.Equal("ravi@example.com", again.Find("#email-address").GetAttribute("value"));
+        Assert.True(again.Find("#remember-me").HasAttribute("checked"));
     }
 }

@@ -5,21 +5,21 @@ namespace TalleZa.Tests;
 
 public class ChatTests
 {
-    private readonly Backend _backend = new();
+    private readonly Site _site = new();
     private readonly AppwriteChatService _chat;
     private User _seller = null!, _buyer = null!;
     private Post _post = null!;
 
     public ChatTests()
     {
-        _chat = new AppwriteChatService(_backend.Appwrite);
+        _chat = _site.Chat;
     }
 
     private async Task SetUpAsync()
     {
-        _seller = (await _backend.Users.RegisterAsync(new User { Name = "Seller", Email = "seller@example.com", Password = "secret123" }))!;
-        _buyer = (await _backend.Users.RegisterAsync(new User { Name = "Buyer", Email = "buyer@example.com", Password = "secret123" }))!;
-        _post = await new AppwritePostService(_backend.Appwrite).CreatePostAsync(new Post
+        _seller = (await _site.Users.RegisterAsync(new User { Name = "Seller", Email = "seller@example.com", Password = "secret123" }))!;
+        _buyer = (await _site.Users.RegisterAsync(new User { Name = "Buyer", Email = "buyer@example.com", Password = "secret123" }))!;
+        _post = await _site.Posts.CreatePostAsync(new Post
         {
             Title = "Bike", CategoryId = "4", UserId = _seller.Id, UserName = "Seller", Price = 100, VerifyStatus = "Ok",
             ImageUrls = new() { "http://x/files/f1/view" }
