@@ -13,20 +13,24 @@ public class AccountTests
         await site.SignUpAsync("Taken", "taken@example.com");
         await site.Users.LogoutAsync();
         var page = site.Render<Register>();
-        string Error() { page.Find("button[type=submit], button.w-full").Click(); return page.Markup; }
+        void Refused(string message)
+        {
+            page.Find("button.w-full").Click();
+            page.WaitForAssertion(() => Assert.Contains(message, page.Markup));
+        }
 
-        Assert.Contains("Please fill in all fields.", Error());
+        Refused("Please fill in all fields.");
         page.Find("#name").Change("Asha");
         page.Find("#email-address").Change("taken@example.com");
         page.Find("#password").Change("short");
         page.Find("#phone").Change("12345");
-        Assert.Contains("Please enter a valid 10-digit phone number.", Error());
+        Refused("Please enter a valid 10-digit phone number.");
         page.Find("#phone").Change("9876543210");
-        Assert.Contains("You must agree to the Terms of Use and Privacy Policy.", Error());
+        Refused("You must agree to the Terms of Use and Privacy Policy.");
         page.Find("#terms").Change(true);
-        Assert.Contains("Password must be at least 8 characters.", Error());
+        Refused("Password must be at least 8 characters.");
         page.Find("#password").Change("secret123");
-        Assert.Contains("already exists", Error());
+        Refused("already exists");
 
         page.Find("#email-address").Change("asha@example.com");
         page.Find("button.w-full").Click();

@@ -89,3 +89,10 @@ public class MemoryCredentials : ICredentialStorage
     public Task<(string Email, string Password)> GetCredentialsAsync() => Task.FromResult(Saved);
     public Task ClearCredentialsAsync() { Saved = ("", ""); return Task.CompletedTask; }
 }
+
+public static class PageActions
+{
+    /// <summary>Clicks the first button whose text holds the given words.</summary>
+    public static void Press<T>(this IRenderedComponent<T> page, string text) where T : IComponent =>
+        page.FindAll("button").First(b => b.TextContent.Contains(text)).Click();
+}
