@@ -55,7 +55,7 @@ public sealed class Site : BunitContext
 
     public NavigationManager Navigation => Services.GetRequiredService<NavigationManager>();
 
-    public IEnumerable<string> Snackbars => Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(s => s.Message);
+    public IEnumerable<string> Snackbars => Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(s => s.Message ?? "");
 
     public async Task<User> SignUpAsync(string name, string email = "", string password = "secret123")
     {
@@ -95,4 +95,49 @@ public static class PageActions
     /// <summary>Clicks the first button whose text holds the given words.</summary>
     public static void Press<T>(this IRenderedComponent<T> page, string text) where T : IComponent =>
         page.FindAll("button").First(b => b.TextContent.Contains(text)).Click();
+}
+
+/// <summary>
+/// Picks images in a page's InputFile as the browser does: it hands the files to InputFile, answers
+/// RequestImageFileAsync with the file itself (the browser would scale it) and streams its bytes.
+/// </summary>
+public static class FilePicker
+{
+    private static readonly System.Reflection.Assembly Web = typeof(Microsoft.AspNetCore.Components.Forms.InputFile).Assembly;
+    private static readonly Type BrowserFile = Web.GetType("Microsoft.AspNetCore.Components.Forms.BrowserFile")!;
+    private static readonly Type Callbacks = Web.GetType("Microsoft.AspNetCore.Components.Forms.IInputFileJsCallbacks")!;
+
+    public static Task PickAsync<T>(this Site site, IRenderedComponent<T> page, params byte[][] images) where T : class, IComponent
+    {
+        var files = Array.CreateInstance(BrowserFile, images.Length);
+        for (int i = 0; i < images.Length; i++)
+        {
+            int id = Random.Shared.Next();
+            var file = Activator.CreateInstance(BrowserFile, nonPublic: true)!;
+            BrowserFile.GetProperty("Id")!.SetValue(file, id);
+            BrowserFile.GetProperty("Name")!.SetValue(file, $"photo{i}.jpg");
+            BrowserFile.GetProperty("Size")!.SetValue(file, (long)images[i].Length);
+            BrowserFile.GetProperty("ContentType")!.SetValue(file, "image/jpeg");
+            files.SetValue(file, i);
+            Answer(site, BrowserFile, "Blazor._internal.InputFile.toImageFile", id, file);
+            Answer(site, typeof(Microsoft.JSInterop.IJSStreamReference), "Blazor._internal.InputFile.readFileData", id, new StreamReference(images[i]));
+        }
+        var input = ((IRenderedComponent<IComponent>)page).FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().Instance;
+        return page.InvokeAsync(() => (Task)Callbacks.GetMethod("NotifyChange")!.Invoke(input, new object[] { files })!);
+    }
+
+    private static void Answer(Site site, Type resultType, string identifier, int fileId, object result)
+    {
+        var setup = typeof(BunitJSInteropSetupExtensions).GetMethods().Single(m => m.Name == "Setup" && m.GetParameters().Length == 3
+            && m.GetParameters()[2].ParameterType == typeof(InvocationMatcher)).MakeGenericMethod(resultType);
+        var handler = setup.Invoke(null, new object[] { site.JSInterop, identifier, (InvocationMatcher)(call => Convert.ToInt32(call.Arguments[1]) == fileId) })!;
+        handler.GetType().GetMethod("SetResult")!.Invoke(handler, new[] { result });
+    }
+
+    private class StreamReference(byte[] bytes) : Microsoft.JSInterop.IJSStreamReference
+    {
+        public long Length => bytes.Length;
+        public ValueTask<Stream> OpenReadStreamAsync(long maxAllowedSize = 512000, CancellationToken cancellationToken = default) => ValueTask.FromResult<Stream>(new MemoryStream(bytes));
+        public ValueTask DisposeAsync() => ValueTask.CompletedTask;
+    }
 }
