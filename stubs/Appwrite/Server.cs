@@ -85,6 +85,7 @@ namespace Appwrite
         internal static string Stamp()
         {
             var now = DateTime.UtcNow;
+            now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMillisecond));
             if (now <= _lastStamp) now = _lastStamp.AddMilliseconds(1);
             _lastStamp = now;
             return now.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'+00:00'");
