@@ -1,94 +1,136 @@
+using Bunit;
+using MudBlazor;
 using TalleZa.Shared.Model;
-using TalleZa.Shared.Services;
+using TalleZa.Shared.Pages;
 
 namespace TalleZa.Tests;
 
 public class ChatTests
 {
-    private readonly Site _site = new();
-    private readonly AppwriteChatService _chat;
-    private User _seller = null!, _buyer = null!;
-    private Post _post = null!;
-
-    public ChatTests()
+    private static async Task<(Site Site, User Seller, User Buyer, Post Post)> BuyerAndSellerAsync()
     {
-        _chat = _site.Chat;
+        var site = new Site();
+        var seller = await site.SignUpAsync("Seller");
+        var post = await site.ListAsync(seller, "Red scooter");
+        var buyer = await site.SignUpAsync("Buyer");
+        return (site, seller, buyer, post);
     }
 
-    private async Task SetUpAsync()
+    /// <summary>The chat page as the listing's Contact button opens it, beside the dialog provider of MainLayout.</summary>
+    private static IRenderedComponent<ChatWindow> OpenChat(Site site, string query, out IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> root)
     {
-        _seller = (await _site.Users.RegisterAsync(new User { Name = "Seller", Email = "seller@example.com", Password = "secret123" }))!;
-        _buyer = (await _site.Users.RegisterAsync(new User { Name = "Buyer", Email = "buyer@example.com", Password = "secret123" }))!;
-        _post = await _site.Posts.CreatePostAsync(new Post
+        site.Navigation.NavigateTo("/chat" + query);
+        root = site.Render(builder =>
         {
-            Title = "Bike", CategoryId = "4", UserId = _seller.Id, UserName = "Seller", Price = 100, VerifyStatus = "Ok",
-            ImageUrls = new() { "http://x/files/f1/view" }
+            builder.OpenComponent<MudDialogProvider>(0);
+            builder.CloseComponent();
+            builder.OpenComponent<ChatWindow>(1);
+            builder.CloseComponent();
         });
+        return root.FindComponent<ChatWindow>();
     }
 
-    private Task<ChatMessage> SendAsync(User from, User to, string text, string? conversationId = null) =>
-        SendAsync(new ChatMessage { SenderId = from.Id, ReceiverId = to.Id, Message = text, PostId = _post.Id, ConversationId = conversationId });
-
-    private async Task<ChatMessage> SendAsync(ChatMessage message)
+    private static void Send(IRenderedComponent<ChatWindow> page, string text)
     {
-        await _chat.SendMessageAsync(message);
-        return message;
-    }
-
-    [Fact]
-    public async Task J14_Chat_FirstMessageCreatesConversation_OtherSideSeesItUnreadThenReplyArrives()
-    {
-        await SetUpAsync();
-        var before = DateTime.UtcNow.AddSeconds(-5);
-
-        var first = await SendAsync(_buyer, _seller, "Is this still available?");
-
-        Assert.NotNull(first.ConversationId);
-        var sellerView = Assert.Single(await _chat.GetMyConversationsAsync(_seller.Id));
-        Assert.Equal((first.ConversationId, _buyer.Id, "Buyer", "Bike", 1), (sellerView.Id, sellerView.OtherUserId, sellerView.OtherUserName, sellerView.PostTitle, sellerView.UnreadCount));
-
-        var history = await _chat.GetChatHistoryAsync(_seller.Id, _buyer.Id, _post.Id, sellerView.Id);
-        await _chat.MarkMessagesAsReadAsync(_seller.Id, _buyer.Id, _post.Id);
-        await _chat.MarkChatAsReadAsync(sellerView.Id, _seller.Id);
-        Assert.Equal("Is this still available?", Assert.Single(history).Message);
-        Assert.Equal(0, Assert.Single(await _chat.GetMyConversationsAsync(_seller.Id)).UnreadCount);
-
-        var reply = await SendAsync(_seller, _buyer, "Yes", sellerView.Id);
-        var update = Assert.Single(await _chat.GetUpdatedConversationsAsync(_buyer.Id, before));
-        Assert.Equal(("Yes", 1), (update.LastMessage, update.UnreadCount));
-        Assert.Equal("Yes", Assert.Single(await _chat.GetNewMessagesAsync(update.Id, first.CreatedAt)).Message);
-        Assert.Empty(await _chat.GetUpdatedConversationsAsync(_buyer.Id, DateTime.UtcNow.AddSeconds(1)));
-        Assert.Equal(first.ConversationId, reply.ConversationId);
+        var input = page.Find("input[type=text]");
+        input.Input(text);
+        input.KeyPress(Key.Enter);
     }
 
     [Fact]
-    public async Task J15_ChatActions_BlockMarksTheConversation_DeleteRemovesIt()
+    public async Task J14_Chat_SendCreatesTheConversation_OtherSideSeesItUnreadThenRead_PollBringsTheReply()
     {
-        await SetUpAsync();
-        var message = await SendAsync(_buyer, _seller, "Hello");
+        var (site, seller, buyer, post) = await BuyerAndSellerAsync();
+        await using var disposeSite = site;
+        var buyerPage = OpenChat(site, $"?recipientId={seller.Id}&postId={post.Id}", out _);
 
-        await _chat.BlockChatAsync(message.ConversationId!);
-        Assert.True(Assert.Single(await _chat.GetMyConversationsAsync(_seller.Id)).ChatBlocked);
+        Send(buyerPage, "Is this still available?");
+        buyerPage.WaitForAssertion(() => Assert.Contains("Is this still available?", buyerPage.Find("#chat-scroller").TextContent));
+        Assert.Equal("Red scooter", Assert.Single(await site.Chat.GetMyConversationsAsync(buyer.Id)).PostTitle);
 
-        await _chat.DeleteChatAsync(message.ConversationId!);
-        Assert.Empty(await _chat.GetMyConversationsAsync(_seller.Id));
-        Assert.Empty(await _chat.GetChatHistoryAsync(_seller.Id, _buyer.Id, _post.Id));
+        await site.Users.LoginAsync("seller@example.com", "secret123");
+        var sellerPage = OpenChat(site, "", out _);
+        var row = sellerPage.WaitForElement("div.cursor-pointer");
+        Assert.Contains("Buyer", row.TextContent);
+        Assert.NotNull(row.QuerySelector("span.bg-pink-600"));
+        row.Click();
+        sellerPage.WaitForAssertion(() => Assert.Contains("Is this still available?", sellerPage.Find("#chat-scroller").TextContent));
+        Assert.Null(sellerPage.Find("div.cursor-pointer").QuerySelector("span.bg-pink-600"));
+        Assert.Equal(0, await site.Chat.GetTotalUnreadCountAsync(seller.Id));
+
+        sellerPage.FindAll("button").First(b => b.TextContent == "When can we meet?").Click();
+        sellerPage.FindAll("button").First(b => b.InnerHtml.Contains("M12 19l9 2")).Click();
+        sellerPage.WaitForAssertion(() => Assert.Contains("When can we meet?", sellerPage.Find("#chat-scroller").TextContent));
+        buyerPage.WaitForAssertion(() => Assert.Contains("When can we meet?", buyerPage.Find("#chat-scroller").TextContent), TimeSpan.FromSeconds(8));
+    }
+
+    [Fact]
+    public async Task J15_ChatActions_ReportUser_BlockAndDeleteAfterConfirming()
+    {
+        var (site, seller, buyer, post) = await BuyerAndSellerAsync();
+        await using var disposeSite = site;
+        var page = OpenChat(site, $"?recipientId={seller.Id}&postId={post.Id}", out var root);
+        Send(page, "Hello");
+        page.WaitForAssertion(() => Assert.Contains("Hello", page.Find("#chat-scroller").TextContent));
+
+        page.Find("button[title='Report User']").Click();
+        page.Press("Submit Report");
+        Assert.Contains("Please enter details.", site.Snackbars);
+        page.Find("textarea").Change("Spam");
+        page.Press("Submit Report");
+        page.WaitForAssertion(() => Assert.Contains("Report submitted successfully.", site.Snackbars));
+        var complaint = Assert.Single(await site.Complaints.GetAllComplaintsAsync());
+        Assert.Equal((seller.Id, "User", "Spam", buyer.Id), (complaint.PostIdOrUserId, complaint.ComplainType, complaint.ComplainDetails, complaint.UserId_who_complain));
+
+        page.Find("button[title='Block Chat']").Click();
+        root.WaitForAssertion(() => root.FindAll(".mud-dialog button").First(b => b.TextContent.Contains("Block")).Click());
+        page.WaitForAssertion(() => Assert.True(page.Find("input[type=text]").HasAttribute("disabled")));
+        Assert.True(Assert.Single(await site.Chat.GetMyConversationsAsync(buyer.Id)).ChatBlocked);
+
+        page.Find("button[title='Delete Chat']").Click();
+        root.WaitForAssertion(() => root.FindAll(".mud-dialog button").First(b => b.TextContent.Contains("Delete")).Click());
+        page.WaitForAssertion(() => Assert.Contains("Chat Deleted", site.Snackbars));
+        Assert.Empty(await site.Chat.GetMyConversationsAsync(buyer.Id));
+        Assert.Empty(await site.Chat.GetChatHistoryAsync(buyer.Id, seller.Id, post.Id));
     }
 
     [Fact]
     public async Task J28_UnreadCounts_CountReceivedUnreadMessages()
     {
-        await SetUpAsync();
-        var first = await SendAsync(_buyer, _seller, "One");
-        await SendAsync(_buyer, _seller, "Two", first.ConversationId);
+        var (site, seller, buyer, post) = await BuyerAndSellerAsync();
+        await using var disposeSite = site;
+        var first = new ChatMessage { SenderId = buyer.Id, ReceiverId = seller.Id, Message = "One", PostId = post.Id };
+        await site.Chat.SendMessageAsync(first);
+        await site.Chat.SendMessageAsync(new ChatMessage { SenderId = buyer.Id, ReceiverId = seller.Id, Message = "Two", PostId = post.Id, ConversationId = first.ConversationId });
 
-        Assert.Equal(2, await _chat.GetUnreadMessagesCountAsync(_seller.Id));
-        Assert.Equal(2, await _chat.GetTotalUnreadCountAsync(_seller.Id));
-        Assert.Equal(0, await _chat.GetUnreadMessagesCountAsync(_buyer.Id));
+        Assert.Equal(2, await site.Chat.GetUnreadMessagesCountAsync(seller.Id));
+        Assert.Equal(2, await site.Chat.GetTotalUnreadCountAsync(seller.Id));
+        Assert.Equal(0, await site.Chat.GetUnreadMessagesCountAsync(buyer.Id));
 
-        await _chat.MarkMessagesAsReadAsync(_seller.Id, _buyer.Id, "");
-        await _chat.MarkChatAsReadAsync(first.ConversationId!, _seller.Id);
-        Assert.Equal(0, await _chat.GetUnreadMessagesCountAsync(_seller.Id));
-        Assert.Equal(0, await _chat.GetTotalUnreadCountAsync(_seller.Id));
+        await site.Chat.MarkMessagesAsReadAsync(seller.Id, buyer.Id, "");
+        await site.Chat.MarkChatAsReadAsync(first.ConversationId!, seller.Id);
+        Assert.Equal(0, await site.Chat.GetUnreadMessagesCountAsync(seller.Id));
+        Assert.Equal(0, await site.Chat.GetTotalUnreadCountAsync(seller.Id));
+    }
+
+    [Fact]
+    public async Task ChatService_OneConversationAPairAndPost_PollsReturnOnlyWhatIsLater()
+    {
+        var (site, seller, buyer, post) = await BuyerAndSellerAsync();
+        await using var disposeSite = site;
+        var other = await site.ListAsync(seller, "Blue bicycle");
+        var first = new ChatMessage { SenderId = buyer.Id, ReceiverId = seller.Id, Message = "Hi", PostId = post.Id };
+        await site.Chat.SendMessageAsync(first);
+        var again = new ChatMessage { SenderId = seller.Id, ReceiverId = buyer.Id, Message = "Hello", PostId = post.Id };
+        await site.Chat.SendMessageAsync(again);
+        var elsewhere = new ChatMessage { SenderId = buyer.Id, ReceiverId = seller.Id, Message = "And the bicycle?", PostId = other.Id };
+        await site.Chat.SendMessageAsync(elsewhere);
+
+        Assert.Equal(first.ConversationId, again.ConversationId);
+        Assert.NotEqual(first.ConversationId, elsewhere.ConversationId);
+        Assert.Equal(new[] { "Hi", "Hello" }, (await site.Chat.GetChatHistoryAsync(buyer.Id, seller.Id, post.Id)).Select(m => m.Message));
+        Assert.Equal(new[] { "Hello" }, (await site.Chat.GetNewMessagesAsync(first.ConversationId!, first.CreatedAt)).Select(m => m.Message));
+        Assert.Equal(new[] { "And the bicycle?" }, (await site.Chat.GetUpdatedConversationsAsync(seller.Id, again.CreatedAt.ToUniversalTime())).Select(c => c.LastMessage));
+        Assert.Equal(2, (await site.Chat.GetUpdatedConversationsAsync(seller.Id, null)).Count);
     }
 }
