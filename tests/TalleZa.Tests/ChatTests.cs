@@ -1,5 +1,4 @@
 using Bunit;
-using MudBlazor;
 using TalleZa.Shared.Model;
 using TalleZa.Shared.Pages;
 
@@ -20,14 +19,7 @@ public class ChatTests
     private static IRenderedComponent<ChatWindow> OpenChat(Site site, string query, out IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> root)
     {
         site.Navigation.NavigateTo("/chat" + query);
-        root = site.Render(builder =>
-        {
-            builder.OpenComponent<MudDialogProvider>(0);
-            builder.CloseComponent();
-            builder.OpenComponent<ChatWindow>(1);
-            builder.CloseComponent();
-        });
-        return root.FindComponent<ChatWindow>();
+        return site.RenderWithDialogs<ChatWindow>(out root);
     }
 
     private static void Send(IRenderedComponent<ChatWindow> page, string text)
@@ -83,12 +75,12 @@ public class ChatTests
         Assert.Equal((seller.Id, "User", "Spam", buyer.Id), (complaint.PostIdOrUserId, complaint.ComplainType, complaint.ComplainDetails, complaint.UserId_who_complain));
 
         page.Find("button[title='Block Chat']").Click();
-        root.WaitForAssertion(() => root.FindAll(".mud-dialog button").First(b => b.TextContent.Contains("Block")).Click());
+        root.Confirm("Block");
         page.WaitForAssertion(() => Assert.True(page.Find("input[type=text]").HasAttribute("disabled")));
         Assert.True(Assert.Single(await site.Chat.GetMyConversationsAsync(buyer.Id)).ChatBlocked);
 
         page.Find("button[title='Delete Chat']").Click();
-        root.WaitForAssertion(() => root.FindAll(".mud-dialog button").First(b => b.TextContent.Contains("Delete")).Click());
+        root.Confirm("Delete");
         page.WaitForAssertion(() => Assert.Contains("Chat Deleted", site.Snackbars));
         Assert.Empty(await site.Chat.GetMyConversationsAsync(buyer.Id));
         Assert.Empty(await site.Chat.GetChatHistoryAsync(buyer.Id, seller.Id, post.Id));

@@ -1,5 +1,4 @@
 using Bunit;
-using MudBlazor;
 using TalleZa.Shared.Model;
 using TalleZa.Shared.Pages;
 
@@ -16,31 +15,15 @@ public class ProfileTests
         });
         await site.Appwrite.Account.Create("seller", "seller@example.com", "secret123", "Seller");
         await site.Users.LoginAsync("seller@example.com", "secret123");
-        site.Credentials.SaveCredentialsAsync("seller@example.com", "secret123").Wait();
+        await site.Credentials.SaveCredentialsAsync("seller@example.com", "secret123");
         return site;
     }
-
-    /// <summary>The profile page beside the dialog provider that its confirm boxes need, as MainLayout places them.</summary>
-    private static IRenderedComponent<UserProfile> RenderProfile(Site site, out IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> root)
-    {
-        root = site.Render(builder =>
-        {
-            builder.OpenComponent<MudDialogProvider>(0);
-            builder.CloseComponent();
-            builder.OpenComponent<UserProfile>(1);
-            builder.CloseComponent();
-        });
-        return root.FindComponent<UserProfile>();
-    }
-
-    private static void Confirm(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> root, string button) =>
-        root.WaitForAssertion(() => root.FindAll(".mud-dialog button").First(b => b.TextContent.Contains(button)).Click());
 
     [Fact]
     public async Task J17_Profile_PlanAndUsage_ExpiredRepostAndDelete_LogoutClearsCredentials()
     {
         await using var site = await SellerWithListingsAsync(Site.SeedPost("fresh", "Fresh bike", 2), Site.SeedPost("stale", "Stale sofa", 40), Site.SeedPost("gone", "Gone lamp", 35));
-        var page = RenderProfile(site, out var root);
+        var page = site.RenderWithDialogs<UserProfile>(out var root);
 
         page.WaitForAssertion(() => Assert.Contains("Stale sofa", page.Markup));
         Assert.Contains("FREE MEMBER", page.Markup);
@@ -48,7 +31,7 @@ public class ProfileTests
         Assert.Equal(2, page.FindAll("span").Count(s => s.TextContent == "Post Expired"));
 
         page.Press("Repost");
-        Confirm(root, "Repost");
+        root.Confirm("Repost");
         page.WaitForAssertion(() => Assert.Contains("Post Reposted Successfully!", site.Snackbars));
         var posts = await site.Posts.GetUserPostsAsync("seller");
         Assert.Equal(new[] { "Gone lamp", "Fresh bike", "Stale sofa" }, posts.Select(p => p.Title));
@@ -56,7 +39,7 @@ public class ProfileTests
         Assert.Single(page.FindAll("span"), s => s.TextContent == "Post Expired");
 
         page.Press("Delete");
-        Confirm(root, "Delete");
+        root.Confirm("Delete");
         page.WaitForAssertion(() => Assert.Null(site.Posts.GetPostByIdAsync("stale").Result));
         Assert.Equal(1, (await site.Users.GetUserAsync("seller"))!.PostsThisMonth);
 
@@ -69,7 +52,7 @@ public class ProfileTests
     public async Task J18_Upgrade_ModalFromPlans_BillingAnswersUnpaid_PaidAnswerMakesPremiumAndRecordsPayment()
     {
         await using var site = await SellerWithListingsAsync();
-        var page = RenderProfile(site, out _);
+        var page = site.RenderWithDialogs<UserProfile>(out _);
         page.WaitForAssertion(() => page.Press("Upgrade to Premium"));
 
         Assert.Contains("₹500", page.Markup);
@@ -93,7 +76,7 @@ public class ProfileTests
     public async Task J19_BoostToTop_PriceFromConfig_BillingAnswersUnpaid_PaidAnswerRecreatesOnTop()
     {
         await using var site = await SellerWithListingsAsync(Site.SeedPost("older", "Older bike", 3), Site.SeedPost("newer", "Newer bike", 1));
-        var page = RenderProfile(site, out _);
+        var page = site.RenderWithDialogs<UserProfile>(out _);
         page.WaitForAssertion(() => Assert.Contains("Older bike", page.Markup));
 
         page.FindAll("button").Last(b => b.TextContent == "Boost Top").Click();

@@ -55,6 +55,19 @@ public sealed class Site : BunitContext
 
     public NavigationManager Navigation => Services.GetRequiredService<NavigationManager>();
 
+    /// <summary>The page beside the dialog provider that its confirm boxes need, as MainLayout places them.</summary>
+    public IRenderedComponent<T> RenderWithDialogs<T>(out IRenderedComponent<IComponent> root) where T : IComponent
+    {
+        root = Render(builder =>
+        {
+            builder.OpenComponent<MudDialogProvider>(0);
+            builder.CloseComponent();
+            builder.OpenComponent<T>(1);
+            builder.CloseComponent();
+        });
+        return root.FindComponent<T>();
+    }
+
     public IEnumerable<string> Snackbars => Services.GetRequiredService<ISnackbar>().ShownSnackbars.Select(s => s.Message ?? "");
 
     public async Task<User> SignUpAsync(string name, string email = "", string password = "secret123")
@@ -95,6 +108,10 @@ public static class PageActions
     /// <summary>Clicks the first button whose text holds the given words.</summary>
     public static void Press<T>(this IRenderedComponent<T> page, string text) where T : IComponent =>
         page.FindAll("button").First(b => b.TextContent.Contains(text)).Click();
+
+    /// <summary>Answers an open confirm box with the button of that text.</summary>
+    public static void Confirm(this IRenderedComponent<IComponent> root, string button) =>
+        root.WaitForAssertion(() => root.FindAll(".mud-dialog button").First(b => b.TextContent.Contains(button)).Click());
 }
 
 /// <summary>
