@@ -17,7 +17,6 @@ namespace TalleZa.Shared.Services
         /// </summary>
         public static string ServerUrl { get; set; } = AppwriteConstants.Endpoint;
 
-        public Client Client { get; }
         public Account Account { get; }
         public Databases Databases { get; }
         public Storage Storage { get; }
@@ -25,14 +24,14 @@ namespace TalleZa.Shared.Services
 
         public AppwriteService()
         {
-            Client = new Client()
+            var client = new Client()
                 .SetEndpoint(AppwriteConstants.Endpoint)
                 .SetProject(AppwriteConstants.ProjectId);
 
-            Account = new Account(Client);
-            Databases = new Databases(Client);
-            Storage = new Storage(Client);
-            Functions = new Functions(Client);
+            Account = new Account(client);
+            Databases = new Databases(client);
+            Storage = new Storage(client);
+            Functions = new Functions(client);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Appwrite
                 var secret = RandomNumberGenerator.GetInt32(0, 1_000_000).ToString("D6");
                 Server.Tokens.Add((account.Id, secret, DateTime.UtcNow.AddMinutes(15)));
                 Mail.Send(email, secret);
-                return Task.FromResult(new Token { Id = Server.NewId(), UserId = account.Id });
+                return Task.FromResult(new Token { Id = Server.NewId() });
             }
         }
 
@@ -108,7 +108,7 @@ namespace Appwrite
         private Session Open(string userId)
         {
             _client.SessionUserId = userId;
-            return new Session { Id = Server.NewId(), UserId = userId };
+            return new Session { Id = Server.NewId() };
         }
 
         private static AppwriteException InvalidCredentials() =>

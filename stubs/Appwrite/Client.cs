@@ -64,14 +64,12 @@ namespace Appwrite
     public class InputFile
     {
         public byte[] Bytes { get; private set; } = Array.Empty<byte>();
-        public string Filename { get; private set; } = "";
-        public string MimeType { get; private set; } = "";
 
         public static InputFile FromStream(Stream stream, string filename, string mimeType)
         {
             using var ms = new MemoryStream();
             stream.CopyTo(ms);
-            return new InputFile { Bytes = ms.ToArray(), Filename = filename, MimeType = mimeType };
+            return new InputFile { Bytes = ms.ToArray() };
         }
     }
 }

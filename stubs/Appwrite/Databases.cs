@@ -8,11 +8,9 @@ namespace Appwrite
 {
     public class Databases
     {
-        private readonly Client _client;
-
+        /// <summary>The server is shared, so this service needs nothing of the client.</summary>
         public Databases(Client client)
         {
-            _client = client;
         }
 
         public Task<DocumentList> ListDocuments(string databaseId, string collectionId, List<string>? queries = null)

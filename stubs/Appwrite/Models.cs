@@ -11,13 +11,11 @@ namespace Appwrite.Models
     public class Session
     {
         public string Id { get; set; } = "";
-        public string UserId { get; set; } = "";
     }
 
     public class Token
     {
         public string Id { get; set; } = "";
-        public string UserId { get; set; } = "";
     }
 
     public class Document
@@ -35,14 +33,10 @@ namespace Appwrite.Models
     public class File
     {
         public string Id { get; set; } = "";
-        public string BucketId { get; set; } = "";
-        public string Name { get; set; } = "";
-        public string MimeType { get; set; } = "";
     }
 
     public class Execution
     {
-        public string Id { get; set; } = "";
         public Appwrite.Enums.ExecutionStatus Status { get; set; }
         public string ResponseBody { get; set; } = "";
     }
@@ -52,8 +46,6 @@ namespace Appwrite.Enums
 {
     public enum ExecutionStatus
     {
-        Waiting,
-        Processing,
         Completed,
         Failed
     }

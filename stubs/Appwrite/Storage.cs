@@ -7,11 +7,9 @@ namespace Appwrite
 {
     public class Storage
     {
-        private readonly Client _client;
-
+        /// <summary>The server is shared, so this service needs nothing of the client.</summary>
         public Storage(Client client)
         {
-            _client = client;
         }
 
         public Task<Models.File> CreateFile(string bucketId, string fileId, InputFile file, List<string>? permissions = null)
@@ -20,7 +18,7 @@ namespace Appwrite
             {
                 var id = fileId == ID.Unique() ? Server.NewId() : fileId;
                 Server.Files[bucketId + "/" + id] = file.Bytes;
-                return Task.FromResult(new Models.File { Id = id, BucketId = bucketId, Name = file.Filename, MimeType = file.MimeType });
+                return Task.FromResult(new Models.File { Id = id });
             }
         }
 
@@ -48,11 +46,9 @@ namespace Appwrite
         /// <summary>The id under which the project's password function is deployed.</summary>
         public const string PasswordFunctionId = "YOUR_PASSWORD_FUNCTION_ID";
 
-        private readonly Client _client;
-
+        /// <summary>The server is shared, so this service needs nothing of the client.</summary>
         public Functions(Client client)
         {
-            _client = client;
         }
 
         /// <summary>Runs the password function: sets the password of the body's userId to its newPassword.</summary>
@@ -67,10 +63,10 @@ namespace Appwrite
                 var account = Server.Accounts.FirstOrDefault(a => a.Id == args.GetValueOrDefault("userId")?.ToString());
                 var password = args.GetValueOrDefault("newPassword")?.ToString();
                 if (account == null || string.IsNullOrEmpty(password))
-                    return Task.FromResult(new Execution { Id = Server.NewId(), Status = ExecutionStatus.Failed, ResponseBody = "{\"success\":false,\"error\":\"user not found\"}" });
+                    return Task.FromResult(new Execution { Status = ExecutionStatus.Failed, ResponseBody = "{\"success\":false,\"error\":\"user not found\"}" });
 
                 account.Password = password;
-                return Task.FromResult(new Execution { Id = Server.NewId(), Status = ExecutionStatus.Completed, ResponseBody = "{\"success\":true}" });
+                return Task.FromResult(new Execution { Status = ExecutionStatus.Completed, ResponseBody = "{\"success\":true}" });
             }
         }
     }
