@@ -6,14 +6,12 @@ namespace Appwrite
 {
     public class Client
     {
-        public string Endpoint { get; private set; } = "";
-        public string Project { get; private set; } = "";
-
         /// <summary>The account this client is signed in as; each Client holds its own session.</summary>
         internal string? SessionUserId { get; set; }
 
-        public Client SetEndpoint(string endpoint) { Endpoint = endpoint; return this; }
-        public Client SetProject(string project) { Project = project; return this; }
+        /// <summary>The server is the in-memory one of this folder, so the endpoint and project are not kept.</summary>
+        public Client SetEndpoint(string endpoint) => this;
+        public Client SetProject(string project) => this;
     }
 
     public class AppwriteException : Exception

@@ -44,7 +44,7 @@ namespace Appwrite
     public class Functions
     {
         /// <summary>The id under which the project's password function is deployed.</summary>
-        public const string PasswordFunctionId = "YOUR_PASSWORD_FUNCTION_ID";
+        private const string PasswordFunctionId = "YOUR_PASSWORD_FUNCTION_ID";
 
         /// <summary>The server is shared, so this service needs nothing of the client.</summary>
         public Functions(Client client)
