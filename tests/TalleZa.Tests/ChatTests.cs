@@ -47,7 +47,7 @@ public class ChatTests
         Assert.NotNull(row.QuerySelector("span.bg-pink-600"));
         row.Click();
         sellerPage.WaitForAssertion(() => Assert.Contains("Is this still available?", sellerPage.Find("#chat-scroller").TextContent));
-        Assert.Null(sellerPage.Find("div.cursor-pointer").QuerySelector("span.bg-pink-600"));
+        sellerPage.WaitForAssertion(() => Assert.Null(sellerPage.Find("div.cursor-pointer").QuerySelector("span.bg-pink-600")));
         Assert.Equal(0, await site.Chat.GetTotalUnreadCountAsync(seller.Id));
 
         sellerPage.FindAll("button").First(b => b.TextContent == "When can we meet?").Click();
@@ -65,9 +65,11 @@ public class ChatTests
         Send(page, "Hello");
         page.WaitForAssertion(() => Assert.Contains("Hello", page.Find("#chat-scroller").TextContent));
 
+        // The page's 3-second poll can hold the renderer, so each click is awaited by what it shows.
         page.Find("button[title='Report User']").Click();
+        page.WaitForElement("textarea");
         page.Press("Submit Report");
-        Assert.Contains("Please enter details.", site.Snackbars);
+        page.WaitForAssertion(() => Assert.Contains("Please enter details.", site.Snackbars));
         page.Find("textarea").Change("Spam");
         page.Press("Submit Report");
         page.WaitForAssertion(() => Assert.Contains("Report submitted successfully.", site.Snackbars));

@@ -80,7 +80,7 @@ public class HomeTests
         var page = site.Render<MarketplaceHome>();
         page.WaitForAssertion(() => Assert.Equal(8, Titles(page).Count));
         page.Find("a[href='/post/p9'] button").Click();
-        Assert.Equal("http://localhost/login", site.Navigation.Uri);
+        page.WaitForAssertion(() => Assert.Equal("http://localhost/login", site.Navigation.Uri));
 
         var user = await site.SignUpAsync("Fan");
         page.Find("a[href='/post/p9'] button").Click();
