@@ -18,7 +18,7 @@ public class AccountTests
         void Refused(string message)
         {
             page.Find("button.w-full").Click();
-            page.WaitForAssertion(() => Assert.Contains(message, page.Markup));
+            page.WaitForAssertion(() => Assert.Contains(message, page.Markup), Site.SignInWait);
         }
 
         Refused("Please fill in all fields.");
@@ -36,7 +36,7 @@ public class AccountTests
 
         page.Find("#email-address").Change("asha@example.com");
         page.Find("button.w-full").Click();
-        page.WaitForAssertion(() => Assert.Equal("http://localhost/", site.Navigation.Uri));
+        page.WaitForAssertion(() => Assert.Equal("http://localhost/", site.Navigation.Uri), Site.SignInWait);
         Assert.Equal("Asha", site.Users.CurrentUser!.Name);
         Assert.Contains("Account created successfully!", site.Snackbars);
     }
@@ -53,12 +53,12 @@ public class AccountTests
         page.Find("#email-address").Change("ravi@example.com");
         page.Find("#password").Change("wrong-pass");
         page.Find("button.w-full").Click();
-        page.WaitForAssertion(() => Assert.Contains("Invalid login attempt.", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Invalid login attempt.", page.Markup), Site.SignInWait);
 
         page.Find("#password").Change("secret123");
         page.Find("#remember-me").Change(true);
         page.Find("button.w-full").Click();
-        page.WaitForAssertion(() => Assert.Equal("http://localhost/chat", site.Navigation.Uri));
+        page.WaitForAssertion(() => Assert.Equal("http://localhost/chat", site.Navigation.Uri), Site.SignInWait);
         Assert.Equal(("ravi@example.com", "secret123"), site.Credentials.Saved);
 
         var again = site.Render<Login>();
@@ -131,7 +131,7 @@ public class AccountTests
         void Submit(string message)
         {
             page.Find("form").Submit();
-            page.WaitForAssertion(() => Assert.Contains(message, page.Markup));
+            page.WaitForAssertion(() => Assert.Contains(message, page.Markup), Site.SignInWait);
         }
 
         page.Find("input:not([type=password])").Change("Ravi Kumar");

@@ -53,6 +53,12 @@ public sealed class Site : BunitContext
         JSInterop.Mode = JSRuntimeMode.Loose;
     }
 
+    /// <summary>
+    /// How long a page's sign-in may take: registration and sign-in look up the IP address at
+    /// api.ipify.org, which fails here, at times slowly.
+    /// </summary>
+    public static readonly TimeSpan SignInWait = TimeSpan.FromSeconds(10);
+
     public NavigationManager Navigation => Services.GetRequiredService<NavigationManager>();
 
     /// <summary>The page beside the dialog provider that its confirm boxes need, as MainLayout places them.</summary>
