@@ -1,4 +1,5 @@
 using GoogleSignIn;
+using Microsoft.Extensions.FileProviders;
 using MudBlazor.Services;
 using TalleZa.Shared.Services;
 using TalleZa.Web;
@@ -28,6 +29,12 @@ var app = builder.Build();
 
 app.UseAntiforgery();
 app.MapStaticAssets();
+// The npm packages that the build installs (package.json): the pages' Tailwind and Font Awesome.
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new PhysicalFileProvider(Path.Combine(builder.Environment.ContentRootPath, "node_modules")),
+    RequestPath = "/lib"
+});
 
 // The image URLs that the post service builds, served from the Appwrite stand-in's storage.
 app.MapGet("/storage/buckets/{bucketId}/files/{fileId}/view", async (string bucketId, string fileId, AppwriteService appwrite) =>
