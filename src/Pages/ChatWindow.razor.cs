@@ -665,6 +665,9 @@ namespace TalleZa.Shared.Pages
                 // For a new chat, the document id is read back from msg after the send. The
                 // service has to fill ConversationId on the object it was given for this to work.
                 activeChatDocId = msg.ConversationId;
+                // The open placeholder row takes the id too, so the poll updates it and Delete removes it.
+                var placeholder = conversations.FirstOrDefault(c => c.Id == null && c.OtherUserId == activeConversationId && c.PostId == activePostId);
+                if (placeholder != null) placeholder.Id = activeChatDocId;
             }
 
             newMessage = "";

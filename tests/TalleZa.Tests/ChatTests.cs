@@ -39,6 +39,8 @@ public class ChatTests
         Send(buyerPage, "Is this still available?");
         buyerPage.WaitForAssertion(() => Assert.Contains("Is this still available?", buyerPage.Find("#chat-scroller").TextContent));
         Assert.Equal("Red scooter", Assert.Single(await site.Chat.GetMyConversationsAsync(buyer.Id)).PostTitle);
+        // The placeholder row becomes the conversation's row: no second row beside it.
+        buyerPage.WaitForAssertion(() => Assert.Contains("Is this still available?", Assert.Single(buyerPage.FindAll("div.cursor-pointer")).TextContent));
 
         await site.Users.LoginAsync("seller@example.com", "secret123");
         var sellerPage = OpenChat(site, "", out _);
@@ -85,6 +87,7 @@ public class ChatTests
         root.Confirm("Delete");
         page.WaitForAssertion(() => Assert.Contains("Chat Deleted", site.Snackbars));
         Assert.Empty(await site.Chat.GetMyConversationsAsync(buyer.Id));
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("div.cursor-pointer")));
         Assert.Empty(await site.Chat.GetChatHistoryAsync(buyer.Id, seller.Id, post.Id));
     }
 
