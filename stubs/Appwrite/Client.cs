@@ -19,7 +19,8 @@ namespace Appwrite
         public int? Code { get; }
         public string? Type { get; }
 
-        public AppwriteException(string message, int? code = null, string? type = null) : base(message)
+        /// <summary>The message carries the code and type beside the text, where the pages and services read them.</summary>
+        public AppwriteException(string message, int? code = null, string? type = null) : base($"{message} ({code} {type})")
         {
             Code = code;
             Type = type;

@@ -32,7 +32,7 @@ public class AccountTests
         page.Find("#terms").Change(true);
         Refused("Password must be at least 8 characters.");
         page.Find("#password").Change("secret123");
-        Refused("already exists");
+        Refused("A user with the same email already exists.");
 
         page.Find("#email-address").Change("asha@example.com");
         page.Find("button.w-full").Click();
