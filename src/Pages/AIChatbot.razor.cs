@@ -154,14 +154,22 @@ namespace TalleZa.Shared.Pages
             // Renders the question and the typing dots before the service call is awaited.
             StateHasChanged();
             
-            // If this throws, the lines below are skipped, so isThinking stays true and later
-            // sends are refused.
-            string response = await AIService.AskAssistantAsync(userMessage);
-            
-            isThinking = false;
-            messages.Add(new MessageModel { Text = response, IsUser = false });
-            // Renders the answer and removes the typing dots once the reply arrives.
-            StateHasChanged();
+            try
+            {
+                string response = await AIService.AskAssistantAsync(userMessage);
+                messages.Add(new MessageModel { Text = response, IsUser = false });
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("AI assistant error: " + ex.Message);
+            }
+            finally
+            {
+                // A failed call clears the typing dots too, so the next question can be sent.
+                isThinking = false;
+                // Renders the answer and removes the typing dots once the call ends.
+                StateHasChanged();
+            }
         }
 
         private class MessageModel
