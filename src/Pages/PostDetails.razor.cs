@@ -464,8 +464,8 @@ namespace TalleZa.Shared.Pages
                 var allPosts = await PostService.SearchPostsAsync(categoryId: post.CategoryId);
                 relatedPosts = allPosts.Where(p => p.Id != post.Id).OrderByDescending(p => p.CreatedAt).Take(4).ToList();
             }
-            // isLoggedIn is captured once here, so ContactSeller uses the sign-in state from load
-            // time, while favourites and reporting check CurrentUser live.
+            // isLoggedIn is set here and again on each sign-in change (OnUserChanged), so
+            // ContactSeller sees the current sign-in state.
             isLoggedIn = UserService.CurrentUser != null;
         }
         void NavigateToPost(string postId)
@@ -475,7 +475,11 @@ namespace TalleZa.Shared.Pages
 
 
         // The user service is shared, so its event can come from another circuit's thread.
-        void OnUserChanged() => InvokeAsync(StateHasChanged);
+        void OnUserChanged()
+        {
+            isLoggedIn = UserService.CurrentUser != null;
+            InvokeAsync(StateHasChanged);
+        }
 
         public void Dispose()
         {

@@ -183,7 +183,15 @@ public class ListingTests
         Assert.Contains("You can't able to chat on own post", site.Snackbars);
         Assert.EndsWith("/post/" + post.Id, site.Navigation.Uri);
         await site.SignUpAsync("Buyer");
-        Open();
+        var page = Open();
+        Assert.Equal($"http://localhost/chat?recipientId={seller.Id}&postId={post.Id}", site.Navigation.Uri);
+
+        // Signing out and in while the page stays open counts.
+        await site.Users.LogoutAsync();
+        page.Press("Chat with Seller");
+        Assert.StartsWith("http://localhost/login?returnUrl=", site.Navigation.Uri);
+        await site.Users.LoginAsync("buyer@example.com", "secret123");
+        page.Press("Chat with Seller");
         Assert.Equal($"http://localhost/chat?recipientId={seller.Id}&postId={post.Id}", site.Navigation.Uri);
     }
 
