@@ -32,6 +32,8 @@ public class EditPost : ComponentBase
 
     private List<Category> categories = new();
     private Post currentPost;
+    // Images removed from the form; their stored files are deleted once Update saves the post.
+    private List<string> removedImageUrls = new();
     private bool isLoading = true;
     private bool isUploading = false;
 
@@ -77,6 +79,7 @@ public class EditPost : ComponentBase
         catch (Exception ex)
         {
             Console.WriteLine(ex);
+            Snackbar.Add("Failed to load post: " + ex.Message, Severity.Error);
         }
         finally
         {
@@ -212,15 +215,14 @@ public class EditPost : ComponentBase
     }
 
     /// <summary>
-    /// Deletes the stored file, then drops the URL from the post. The URL is dropped from the list
-    /// even when the storage delete throws. Either way the change only persists when Update is
-    /// pressed.
+    /// Drops the URL from the post and keeps it for deletion. The change, and the deletion of the
+    /// stored file, only happen when Update is pressed, so leaving by Cancel keeps the image.
     /// </summary>
     private async Task RemoveImage(string url)
     {
         try
         {
-            await PostService.DeleteImageAsync(url);
+            removedImageUrls.Add(url);
             currentPost.ImageUrls.Remove(url);
         }
         catch (Exception ex)
@@ -249,11 +251,18 @@ public class EditPost : ComponentBase
             return;
         }
 
-        // A failure here is not caught inside this method, so no success message or navigation
-        // happens.
-        await PostService.UpdatePostAsync(currentPost);
-        Snackbar.Add("Post updated successfully!", Severity.Success);
-        Navigation.NavigateTo("/profile");
+        // On a failure the form stays open with the edits, and nothing is deleted.
+        try
+        {
+            await PostService.UpdatePostAsync(currentPost);
+            foreach (var removed in removedImageUrls) await PostService.DeleteImageAsync(removed);
+            Snackbar.Add("Post updated successfully!", Severity.Success);
+            Navigation.NavigateTo("/profile");
+        }
+        catch (Exception ex)
+        {
+            Snackbar.Add("Update failed: " + ex.Message, Severity.Error);
+        }
     }
 
     /// <summary>

@@ -227,9 +227,11 @@ public class ListingTests
         page.WaitForAssertion(() => Assert.Single(page.FindAll("img")));
         await site.PickAsync(page, BlackJpeg(), BlackJpeg(), BlackJpeg());
         page.WaitForAssertion(() => Assert.Equal(4, page.FindAll("img").Count));
-        Assert.True(IsMarked(site, page.FindAll("img")[1].GetAttribute("src")!));
-        page.FindAll("button").First(b => b.InnerHtml.Contains("M6 18L18 6")).Click();
+        var removed = page.FindAll("img")[1].GetAttribute("src")!;
+        Assert.True(IsMarked(site, removed));
+        page.FindAll("button").Where(b => b.InnerHtml.Contains("M6 18L18 6")).ElementAt(1).Click();
         page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("img").Count));
+        Assert.True(IsMarked(site, removed)); // still stored: leaving by Cancel keeps it
 
         page.Find("input[type=text]").Change("");
         page.FindAll("button").Last().Click();
@@ -239,5 +241,15 @@ public class ListingTests
         page.WaitForAssertion(() => Assert.Equal("http://localhost/profile", site.Navigation.Uri));
         var saved = (await site.Posts.GetPostByIdAsync(post.Id))!;
         Assert.Equal(("Red scooter, serviced", 3), (saved.Title, saved.ImageUrls.Count));
+        Assert.ThrowsAny<Exception>(() => IsMarked(site, removed));
+
+        // A save that fails (the listing was deleted meanwhile) keeps the form open and says so.
+        site.Navigation.NavigateTo("/edit-post/" + post.Id);
+        var stale = site.Render<EditPost>(p => p.Add(e => e.Id, post.Id));
+        stale.WaitForAssertion(() => Assert.Equal(3, stale.FindAll("img").Count));
+        await site.Posts.DeletePostAsync(post.Id, deleteImages: false);
+        stale.FindAll("button").Last().Click();
+        stale.WaitForAssertion(() => Assert.Contains(site.Snackbars, m => m.StartsWith("Update failed")));
+        Assert.EndsWith("/edit-post/" + post.Id, site.Navigation.Uri);
     }
 }
