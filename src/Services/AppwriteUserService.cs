@@ -598,7 +598,7 @@ public class AppwriteUserService : IUserService
                      }
                  } catch {}
 
-                if (!success && execution.Status != Appwrite.Enums.ExecutionStatus.Completed)
+                if (!success)
                 {
                     throw new Exception("Server error: " + execution.ResponseBody);
                 }

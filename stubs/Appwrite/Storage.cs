@@ -51,7 +51,10 @@ namespace Appwrite
         {
         }
 
-        /// <summary>Runs the password function: sets the password of the body's userId to its newPassword.</summary>
+        /// <summary>
+        /// Runs the password function: sets the password of the body's userId to its newPassword. The
+        /// function reports an unknown user in its response body, and its execution still completes.
+        /// </summary>
         public Task<Execution> CreateExecution(string functionId, string? body = null, bool? xasync = null)
         {
             if (functionId != PasswordFunctionId)
@@ -63,7 +66,7 @@ namespace Appwrite
                 var account = Server.Accounts.FirstOrDefault(a => a.Id == args.GetValueOrDefault("userId")?.ToString());
                 var password = args.GetValueOrDefault("newPassword")?.ToString();
                 if (account == null || string.IsNullOrEmpty(password))
-                    return Task.FromResult(new Execution { Status = ExecutionStatus.Failed, ResponseBody = "{\"success\":false,\"error\":\"user not found\"}" });
+                    return Task.FromResult(new Execution { Status = ExecutionStatus.Completed, ResponseBody = "{\"success\":false,\"error\":\"user not found\"}" });
 
                 account.Password = password;
                 return Task.FromResult(new Execution { Status = ExecutionStatus.Completed, ResponseBody = "{\"success\":true}" });
