@@ -169,9 +169,11 @@ namespace TalleZa.Shared.Pages
                 // 1. Look up User ID by Email
                 userId = await UserService.GetUserIdByEmailAsync(email);
                 
+                // An unknown address gets the same next step as a known one, so the page doesn't
+                // tell which addresses have accounts; no code is sent, and any code is refused.
                 if (string.IsNullOrEmpty(userId))
                 {
-                    errorMessage = "Email not registered.";
+                    step = 2;
                     isLoading = false;
                     return;
                 }
@@ -212,6 +214,10 @@ namespace TalleZa.Shared.Pages
                     await CredentialStorage.SaveCredentialsAsync(email, newPassword);
 
                     Navigation.NavigateTo("/", false);
+                }
+                else
+                {
+                    errorMessage = "Verification failed or Code expired.";
                 }
             }
             catch (Exception ex)

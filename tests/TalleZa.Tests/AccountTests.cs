@@ -75,9 +75,16 @@ public class AccountTests
         site.Navigation.NavigateTo("/forgot-password");
         var page = site.Render<ForgotPassword>();
 
+        // An unknown address gets the same next step as a known one, but no code, and any code is refused.
         page.Find("#email").Change("nobody@example.com");
         page.Press("Send Code");
-        page.WaitForAssertion(() => Assert.Contains("Email not registered.", page.Markup));
+        page.WaitForAssertion(() => Assert.NotNull(page.Find("#code")));
+        Assert.Empty(Appwrite.Mail.Sent);
+        page.Find("#code").Change("123456");
+        page.Find("#newPassword").Change("brandnew1");
+        page.Press("Reset");
+        page.WaitForAssertion(() => Assert.Contains("Verification failed or Code expired.", page.Markup));
+        page.Press("Change Email");
         page.Find("#email").Change("ravi@example.com");
         page.Press("Send Code");
         page.WaitForAssertion(() => Assert.NotNull(page.Find("#code")));
@@ -96,7 +103,7 @@ public class AccountTests
     }
 
     [Fact]
-    public async Task ForgotPassword_RefusesShortPassword_WrongCode_AndACodeUsedTwice()
+    public async Task ForgotPassword_RefusesShortPassword_WrongCode_ACodeUsedTwice_AndWhatThePasswordFunctionRefuses()
     {
         using var site = new Site();
         var user = await site.SignUpAsync("Ravi");
@@ -119,6 +126,7 @@ public class AccountTests
 
         await site.Users.LoginWithOtpAsync(user.Id, code);
         await Assert.ThrowsAsync<Appwrite.AppwriteException>(() => site.Users.LoginWithOtpAsync(user.Id, code));
+        await Assert.ThrowsAsync<Exception>(() => site.Users.UpdatePasswordAsync("nobody", "brandnew1"));
     }
 
     [Fact]
