@@ -241,9 +241,8 @@ public class Register : ComponentBase
             return;
         }
 
-        // long.TryParse accepts a leading sign and surrounding spaces, so "-123456789" has length
-        // 10 and parses. The check is only a length test plus a number test.
-        if (phoneNumber.Length != 10 || !long.TryParse(phoneNumber, out _))
+        // Exactly ten characters, each an ASCII digit, so a sign or a space is refused.
+        if (phoneNumber.Length != 10 || !phoneNumber.All(char.IsAsciiDigit))
         {
             errorMessage = "Please enter a valid 10-digit phone number.";
             return;
