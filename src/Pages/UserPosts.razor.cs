@@ -32,7 +32,7 @@ public class PostsByUser : ComponentBase
     private List<Post> userPosts = new();
     private User? targetUser;
     /// <summary>
-    /// Starts true so the first render, which happens before OnInitializedAsync finishes, shows the
+    /// Starts true so the first render, which happens before OnParametersSetAsync finishes, shows the
     /// spinner and not "User Not Found".
     /// </summary>
     private bool isLoading = true;
@@ -186,9 +186,9 @@ public class PostsByUser : ComponentBase
 
     /// <summary>
     /// The user is looked up first, and posts are only fetched when that user exists. At most 100
-    /// posts are requested.
+    /// posts are requested. It runs again when the router reuses the page for another UserId.
     /// </summary>
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
         isLoading = true;
         try

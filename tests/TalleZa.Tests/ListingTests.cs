@@ -208,8 +208,9 @@ public class ListingTests
         Assert.Contains("Red scooter", page.Markup);
         Assert.Contains("Listings by Seller", page.Markup);
 
-        var unknown = site.Render<PostsByUser>(p => p.Add(u => u.UserId, "nobody"));
-        unknown.WaitForAssertion(() => Assert.Contains("User Not Found", unknown.Markup));
+        // The router reuses the page for another seller's address (a jump back through the history).
+        page.Render(p => p.Add(u => u.UserId, "nobody"));
+        page.WaitForAssertion(() => Assert.Contains("User Not Found", page.Markup));
     }
 
     [Fact]
