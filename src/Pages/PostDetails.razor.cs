@@ -27,6 +27,7 @@ namespace TalleZa.Shared.Pages
         private Post post;
         private List<Post> relatedPosts = new();
         private bool isLoggedIn;
+        private bool isLoading = true;
         private int activeImageIndex;
 
         private const string CardBorderClass = "bg-gray-50 dark:bg-gray-800 rounded-2xl shadow-sm p-6 border-1 border-gray-200 dark:border-gray-700";
@@ -61,11 +62,13 @@ namespace TalleZa.Shared.Pages
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "min-h-screen bg-gray-50 dark:bg-gray-900 py-6 md:py-12 px-4 sm:px-6 lg:px-8");
 
-            // Until OnInitializedAsync has set post, only a spinner is drawn; a missing post also
-            // stays on the spinner indefinitely.
+            // Until OnInitializedAsync has set post, only a spinner is drawn; a missing post then
+            // shows a not-found message.
             if (post == null)
             {
-                builder.AddMarkupContent(2, "<div class=\"flex justify-center items-center h-64\"><div class=\"animate-spin rounded-full h-12 w-12 border-b-2 border-blue-600\"></div></div>");
+                builder.AddMarkupContent(2, isLoading
+                    ? "<div class=\"flex justify-center items-center h-64\"><div class=\"animate-spin rounded-full h-12 w-12 border-b-2 border-blue-600\"></div></div>"
+                    : "<div class=\"text-center pt-20\"><h2 class=\"text-2xl font-bold text-gray-900 dark:text-white\">Post Not Found</h2></div>");
             }
             else
             {
@@ -467,6 +470,7 @@ namespace TalleZa.Shared.Pages
             // isLoggedIn is set here and again on each sign-in change (OnUserChanged), so
             // ContactSeller sees the current sign-in state.
             isLoggedIn = UserService.CurrentUser != null;
+            isLoading = false;
         }
         void NavigateToPost(string postId)
         {
@@ -605,11 +609,12 @@ namespace TalleZa.Shared.Pages
         }
 
         /// <summary>
-        /// The status is changed locally before saving; on failure the catch flips it back, since
-        /// this toggle is its own inverse between "Pending" and "Ok".
+        /// The status is changed locally before saving; on failure the catch puts back the status
+        /// it had before.
         /// </summary>
         async Task TogglePostStatus()
         {
+            var previousStatus = post.VerifyStatus;
             try
             {
                 if (post.VerifyStatus == "Pending")
@@ -633,7 +638,7 @@ namespace TalleZa.Shared.Pages
                 Console.WriteLine($"Error updating post status: {ex}");
                 // Reverts the optimistic change so the button label matches the stored state
                 // again.
-                post.VerifyStatus = post.VerifyStatus == "Pending" ? "Ok" : "Pending";
+                post.VerifyStatus = previousStatus;
             }
         }
     }
