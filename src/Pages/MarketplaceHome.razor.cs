@@ -111,7 +111,8 @@ namespace TalleZa.Shared.Pages
             __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(13, "onkeyup", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(this, new System.Func<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs, System.Threading.Tasks.Task>(HandleSearch)));
             __builder.AddAttribute(14, "type", "text");
             __builder.AddAttribute(15, "class", "block w-full pl-10 pr-3 py-2 md:py-3 border-none rounded-full focus:ring-2 focus:ring-blue-500 text-gray-900 dark:text-gray-200 bg-gray-50 dark:bg-gray-700 placeholder-gray-400");
-            __builder.AddAttribute(16, "placeholder", "What are you looking for?");
+            // The typing loop writes its phrases here while the box is empty.
+            __builder.AddAttribute(16, "placeholder", typingText);
             __builder.AddAttribute(17, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(searchQuery, CultureInfo.InvariantCulture));
             // oninput updates searchQuery on every keystroke. That is how the typing loop notices
             // input, and why the Enter key-up handler already sees the full text.
@@ -1175,6 +1176,7 @@ namespace TalleZa.Shared.Pages
                     // 0).
                     typingText = currentPhrase.Substring(0, currentCharIndex - 1);
                     currentCharIndex--;
+                    await InvokeAsync(StateHasChanged);
                     await Task.Delay(50); // Faster erase
                 }
                 else
@@ -1183,6 +1185,7 @@ namespace TalleZa.Shared.Pages
                     // out in about 900 ms.
                     typingText = currentPhrase.Substring(0, currentCharIndex + 1);
                     currentCharIndex++;
+                    await InvokeAsync(StateHasChanged);
                     await Task.Delay(100); // Slower typing
                 }
 

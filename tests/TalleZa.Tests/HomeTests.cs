@@ -3,6 +3,10 @@ using TalleZa.Shared.Pages;
 
 namespace TalleZa.Tests;
 
+/// <summary>
+/// The home page's typing loop renders every 50 to 100 ms, which can make an element found just
+/// before stale, so each action is tried again after the next render.
+/// </summary>
 public class HomeTests
 {
     private static Site SiteWithListings() => new(documents: new()
@@ -24,7 +28,7 @@ public class HomeTests
 
         page.WaitForAssertion(() => Assert.Equal(Enumerable.Range(2, 8).Reverse().Select(i => $"Listing {i}"), Titles(page)));
         Assert.Equal(11, page.FindAll("button[title]").Count(b => b.GetAttribute("title") != "Filters") + 1);
-        page.Press("Load More");
+        page.WaitForAssertion(() => page.Press("Load More"));
         page.WaitForAssertion(() => Assert.Equal("Listing 1", Titles(page).Last()));
         Assert.Equal(9, Titles(page).Count);
         Assert.DoesNotContain("Load More", page.Markup);
@@ -37,8 +41,9 @@ public class HomeTests
         var page = site.Render<MarketplaceHome>();
         page.WaitForAssertion(() => Assert.Equal(8, Titles(page).Count));
 
-        var search = page.Find("input[placeholder='What are you looking for?']");
-        search.Input("listing 3");
+        // The search box, whose placeholder the typing loop writes; typing in it stops the loop.
+        page.WaitForAssertion(() => page.Find("input[type=text]").Input("listing 3"));
+        var search = page.Find("input[type=text]");
         search.KeyUp(Key.Enter);
         page.WaitForAssertion(() => Assert.Equal(new[] { "Listing 3" }, Titles(page)));
 
@@ -55,21 +60,21 @@ public class HomeTests
         var page = site.Render<MarketplaceHome>();
         page.WaitForAssertion(() => Assert.Equal(8, Titles(page).Count));
 
-        page.Find("button[title=Bikes]").Click();
+        page.WaitForAssertion(() => page.Find("button[title=Bikes]").Click());
         page.WaitForAssertion(() => Assert.Equal(new[] { "Listing 9", "Listing 7", "Listing 5", "Listing 3", "Listing 1" }, Titles(page)));
-        page.Find("button[title=Filters]").Click();
-        page.Find("input[placeholder=Min]").Change("300");
-        page.Find("input[placeholder=Max]").Change("700");
-        page.Press("Apply");
+        page.WaitForAssertion(() => page.Find("button[title=Filters]").Click());
+        page.WaitForAssertion(() => page.Find("input[placeholder=Min]").Change("300"));
+        page.WaitForAssertion(() => page.Find("input[placeholder=Max]").Change("700"));
+        page.WaitForAssertion(() => page.Press("Apply"));
         page.WaitForAssertion(() => Assert.Equal(new[] { "Listing 7", "Listing 5", "Listing 3" }, Titles(page)));
 
-        page.Find("button[title=Filters]").Click();
-        page.Find("select").Change("Scooters");
-        page.Press("Apply");
+        page.WaitForAssertion(() => page.Find("button[title=Filters]").Click());
+        page.WaitForAssertion(() => page.Find("select").Change("Scooters"));
+        page.WaitForAssertion(() => page.Press("Apply"));
         page.WaitForAssertion(() => Assert.Empty(Titles(page)));
 
-        page.Find("button[title=Filters]").Click();
-        page.Press("Clear");
+        page.WaitForAssertion(() => page.Find("button[title=Filters]").Click());
+        page.WaitForAssertion(() => page.Press("Clear"));
         page.WaitForAssertion(() => Assert.Equal(5, Titles(page).Count));
     }
 
@@ -79,14 +84,14 @@ public class HomeTests
         using var site = SiteWithListings();
         var page = site.Render<MarketplaceHome>();
         page.WaitForAssertion(() => Assert.Equal(8, Titles(page).Count));
-        page.Find("a[href='/post/p9'] button").Click();
+        page.WaitForAssertion(() => page.Find("a[href='/post/p9'] button").Click());
         page.WaitForAssertion(() => Assert.Equal("http://localhost/login", site.Navigation.Uri));
 
         var user = await site.SignUpAsync("Fan");
-        page.Find("a[href='/post/p9'] button").Click();
+        page.WaitForAssertion(() => page.Find("a[href='/post/p9'] button").Click());
         page.WaitForAssertion(() => Assert.Equal(new[] { "p9" }, site.Users.GetUserAsync(user.Id).Result!.FavoritePostIds));
         Assert.Equal("currentColor", page.Find("a[href='/post/p9'] svg").GetAttribute("fill"));
-        page.Find("a[href='/post/p9'] button").Click();
+        page.WaitForAssertion(() => page.Find("a[href='/post/p9'] button").Click());
         page.WaitForAssertion(() => Assert.Empty(site.Users.GetUserAsync(user.Id).Result!.FavoritePostIds));
     }
 }
