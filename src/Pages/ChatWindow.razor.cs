@@ -657,7 +657,16 @@ namespace TalleZa.Shared.Pages
                 CreatedAt = DateTime.Now
             };
 
-            await ChatService.SendMessageAsync(msg);
+            try
+            {
+                await ChatService.SendMessageAsync(msg);
+            }
+            catch (Exception ex)
+            {
+                // E.g. the other side deleted the chat meanwhile; the typed text stays.
+                Snackbar.Add($"Failed to send message: {ex.Message}", Severity.Error);
+                return;
+            }
             
             // If new conversation, update active ID
             if (activeChatDocId == null && !string.IsNullOrEmpty(msg.ConversationId))

@@ -56,6 +56,11 @@ public class ChatTests
         sellerPage.FindAll("button").First(b => b.InnerHtml.Contains("M12 19l9 2")).Click();
         sellerPage.WaitForAssertion(() => Assert.Contains("When can we meet?", sellerPage.Find("#chat-scroller").TextContent));
         buyerPage.WaitForAssertion(() => Assert.Contains("When can we meet?", buyerPage.Find("#chat-scroller").TextContent), TimeSpan.FromSeconds(8));
+
+        // A chat that the other side deleted meanwhile refuses the message, and the page stays.
+        await site.Chat.DeleteChatAsync(Assert.Single(await site.Chat.GetMyConversationsAsync(buyer.Id)).Id!);
+        Send(buyerPage, "Still there?");
+        buyerPage.WaitForAssertion(() => Assert.Contains(site.Snackbars, m => m.StartsWith("Failed to send message")));
     }
 
     [Fact]
