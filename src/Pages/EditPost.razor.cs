@@ -218,18 +218,10 @@ public class EditPost : ComponentBase
     /// Drops the URL from the post and keeps it for deletion. The change, and the deletion of the
     /// stored file, only happen when Update is pressed, so leaving by Cancel keeps the image.
     /// </summary>
-    private async Task RemoveImage(string url)
+    private void RemoveImage(string url)
     {
-        try
-        {
-            removedImageUrls.Add(url);
-            currentPost.ImageUrls.Remove(url);
-        }
-        catch (Exception ex)
-        {
-            Console.WriteLine("Error removing image: " + ex.Message);
-            currentPost.ImageUrls.Remove(url);
-        }
+        removedImageUrls.Add(url);
+        currentPost.ImageUrls.Remove(url);
     }
 
     /// <summary>

@@ -26,7 +26,8 @@ namespace TalleZa.Shared.Pages
 
         private Post post;
         private List<Post> relatedPosts = new();
-        private bool isLoggedIn;
+        // Read live, so ContactSeller sees sign-ins and sign-outs made after the page loaded.
+        private bool isLoggedIn => UserService.CurrentUser != null;
         private bool isLoading = true;
         private int activeImageIndex;
 
@@ -467,9 +468,6 @@ namespace TalleZa.Shared.Pages
                 var allPosts = await PostService.SearchPostsAsync(categoryId: post.CategoryId);
                 relatedPosts = allPosts.Where(p => p.Id != post.Id).OrderByDescending(p => p.CreatedAt).Take(4).ToList();
             }
-            // isLoggedIn is set here and again on each sign-in change (OnUserChanged), so
-            // ContactSeller sees the current sign-in state.
-            isLoggedIn = UserService.CurrentUser != null;
             isLoading = false;
         }
         void NavigateToPost(string postId)
@@ -479,11 +477,7 @@ namespace TalleZa.Shared.Pages
 
 
         // The user service is shared, so its event can come from another circuit's thread.
-        void OnUserChanged()
-        {
-            isLoggedIn = UserService.CurrentUser != null;
-            InvokeAsync(StateHasChanged);
-        }
+        void OnUserChanged() => InvokeAsync(StateHasChanged);
 
         public void Dispose()
         {

@@ -37,16 +37,6 @@ namespace Appwrite.Models
 
     public class Execution
     {
-        public Appwrite.Enums.ExecutionStatus Status { get; set; }
         public string ResponseBody { get; set; } = "";
-    }
-}
-
-namespace Appwrite.Enums
-{
-    public enum ExecutionStatus
-    {
-        Completed,
-        Failed
     }
 }

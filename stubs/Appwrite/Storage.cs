@@ -1,6 +1,5 @@
 // Stand-in for the Appwrite .NET SDK's Storage and Functions services, on the in-memory Server.
 using System.Text.Json;
-using Appwrite.Enums;
 using Appwrite.Models;
 
 namespace Appwrite
@@ -52,8 +51,8 @@ namespace Appwrite
         }
 
         /// <summary>
-        /// Runs the password function: sets the password of the body's userId to its newPassword. The
-        /// function reports an unknown user in its response body, and its execution still completes.
+        /// Runs the password function: sets the password of the body's userId to its newPassword, and
+        /// reports in its response body whether it did.
         /// </summary>
         public Task<Execution> CreateExecution(string functionId, string? body = null, bool? xasync = null)
         {
@@ -66,10 +65,10 @@ namespace Appwrite
                 var account = Server.Accounts.FirstOrDefault(a => a.Id == args.GetValueOrDefault("userId")?.ToString());
                 var password = args.GetValueOrDefault("newPassword")?.ToString();
                 if (account == null || string.IsNullOrEmpty(password))
-                    return Task.FromResult(new Execution { Status = ExecutionStatus.Completed, ResponseBody = "{\"success\":false,\"error\":\"user not found\"}" });
+                    return Task.FromResult(new Execution { ResponseBody = "{\"success\":false,\"error\":\"user not found\"}" });
 
                 account.Password = password;
-                return Task.FromResult(new Execution { Status = ExecutionStatus.Completed, ResponseBody = "{\"success\":true}" });
+                return Task.FromResult(new Execution { ResponseBody = "{\"success\":true}" });
             }
         }
     }
