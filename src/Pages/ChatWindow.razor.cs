@@ -44,10 +44,10 @@ namespace TalleZa.Shared.Pages
         // UI State
         private User? currentUser;
         /// <summary>
-        /// The other user's id, not a chat id. Null means no conversation is open, and narrow
-        /// screens then show the list instead of the chat panel.
+        /// Null means no conversation is open, and narrow screens then show the list instead of the
+        /// chat panel.
         /// </summary>
-        private string? activeConversationId; // OtherUserId
+        private string? activeOtherUserId;
         /// <summary>
         /// Stays null for a placeholder conversation until the first message is sent and the
         /// service supplies a document id.
@@ -95,7 +95,7 @@ namespace TalleZa.Shared.Pages
             builder.OpenElement(2, "div");
             // On narrow screens only one pane shows. The list hides while a conversation is open,
             // and the chat panel does the reverse.
-            builder.AddAttribute(3, "class", "w-full md:w-1/3 bg-gray-50 dark:bg-gray-800 rounded-2xl shadow-sm border-1 border-gray-200 dark:border-gray-700 flex flex-col overflow-hidden " + (activeConversationId != null ? "hidden md:flex" : "flex"));
+            builder.AddAttribute(3, "class", "w-full md:w-1/3 bg-gray-50 dark:bg-gray-800 rounded-2xl shadow-sm border-1 border-gray-200 dark:border-gray-700 flex flex-col overflow-hidden " + (activeOtherUserId != null ? "hidden md:flex" : "flex"));
             builder.AddMarkupContent(4, "<div class=\"p-3 md:p-4 border-b border-gray-100 dark:border-gray-700\"><h2 class=\"md:text-xl font-bold text-gray-900 dark:text-gray-600\">Messages</h2></div>\n        ");
 
             builder.OpenElement(5, "div");
@@ -111,7 +111,7 @@ namespace TalleZa.Shared.Pages
                 {
                     // The same user can have one conversation per listing, so a row counts as
                     // selected only when both user and post match.
-                    bool isSelected = activeConversationId == conv.OtherUserId && activePostId == conv.PostId;
+                    bool isSelected = activeOtherUserId == conv.OtherUserId && activePostId == conv.PostId;
                     bool hasUnread = conv.UnreadCount > 0;
 
                     builder.OpenElement(8, "div");
@@ -183,9 +183,9 @@ namespace TalleZa.Shared.Pages
         private void RenderChatPanel(RenderTreeBuilder builder)
         {
             builder.OpenElement(40, "div");
-            builder.AddAttribute(41, "class", "w-full md:w-2/3 bg-gray-50 dark:bg-gray-800 rounded-2xl shadow-sm border-1 border-gray-200 dark:border-gray-700 flex flex-col overflow-hidden " + (activeConversationId == null ? "hidden md:flex" : "flex pb-0"));
+            builder.AddAttribute(41, "class", "w-full md:w-2/3 bg-gray-50 dark:bg-gray-800 rounded-2xl shadow-sm border-1 border-gray-200 dark:border-gray-700 flex flex-col overflow-hidden " + (activeOtherUserId == null ? "hidden md:flex" : "flex pb-0"));
 
-            if (activeConversationId == null)
+            if (activeOtherUserId == null)
             {
                 builder.AddMarkupContent(42, "<div class=\"flex-1 flex flex-col items-center justify-center text-gray-400\"><svg class=\"w-16 h-16 mb-4\" fill=\"none\" stroke=\"currentColor\" viewBox=\"0 0 24 24\"><path stroke-linecap=\"round\" stroke-linejoin=\"round\" stroke-width=\"2\" d=\"M8 12h.01M12 12h.01M16 12h.01M9 16H5a2 2 0 01-2-2V6a2 2 0 012-2h14a2 2 0 012 2v8a2 2 0 01-2 2h-5l-5 5v-5z\"></path></svg>\n                <p>Select a conversation to start chatting</p></div>");
             }
@@ -216,8 +216,8 @@ namespace TalleZa.Shared.Pages
 
             builder.OpenElement(52, "div");
             builder.OpenElement(53, "a");
-            // activeConversationId holds the other user's id, so this links to that user's posts.
-            builder.AddAttribute(54, "href", "/posts-by-user/" + activeConversationId);
+            // Links to the other user's posts.
+            builder.AddAttribute(54, "href", "/posts-by-user/" + activeOtherUserId);
             builder.AddAttribute(55, "class", "px-2 py-1 rounded-full bg-blue-100 dark:bg-gray-500 flex items-center justify-center font-bold text-lg text-gray-900 dark:text-gray-200 leading-tight hover:text-blue-600 transition decoration-transparent block");
             builder.AddContent(56, activeUserName);
             builder.CloseElement();
@@ -440,8 +440,6 @@ namespace TalleZa.Shared.Pages
                     // If the user lookup returns null, the raw id is shown as the name.
                     string recipientName = recipient?.Name ?? RecipientId;
 
-                    var chatTitle = "New Chat";
-                    
                     // The placeholder has no Id, so SelectConversation skips MarkChatAsReadAsync
                     // and Block/Delete do nothing until a message creates the chat.
                     match = new ConversationSummary
@@ -449,7 +447,7 @@ namespace TalleZa.Shared.Pages
                         OtherUserId = RecipientId,
                         PostId = PostId,
                         OtherUserName = recipientName,
-                        PostTitle = chatTitle
+                        PostTitle = "New Chat"
                     };
                     conversations.Insert(0, match); 
                 }
@@ -503,10 +501,10 @@ namespace TalleZa.Shared.Pages
                     if (activeChatDocId != null)
                     {
                         // Check if our active chat is in the updates list
-                        var meInUpdate = updates.Any(u => u.Id == activeChatDocId);
+                        var activeChatUpdated = updates.Any(u => u.Id == activeChatDocId);
                         
                         // Also fetch if no chat history is loaded yet; use the timestamp of the last loaded message
-                        if (meInUpdate || !currentMessages.Any())
+                        if (activeChatUpdated || !currentMessages.Any())
                         {
                              // Assumes currentMessages is ordered oldest first. With nothing
                              // loaded, the fetch reaches back one day.
@@ -528,7 +526,7 @@ namespace TalleZa.Shared.Pages
                                  _shouldScroll = true;
                                  // Messages that arrive while the chat is open are marked read at
                                  // once, so this chat shows no unread count.
-                                 await ChatService.MarkMessagesAsReadAsync(currentUser.Id, activeConversationId!, activePostId);
+                                 await ChatService.MarkMessagesAsReadAsync(currentUser.Id, activeOtherUserId!, activePostId);
                                  if (!string.IsNullOrEmpty(activeChatDocId))
                                  {
                                     await ChatService.MarkChatAsReadAsync(activeChatDocId, currentUser.Id);
@@ -555,7 +553,7 @@ namespace TalleZa.Shared.Pages
             // summary.Id is null for a placeholder, which leaves activeChatDocId null until the
             // first send.
             activeChatDocId = summary.Id;
-            activeConversationId = summary.OtherUserId;
+            activeOtherUserId = summary.OtherUserId;
             activePostId = summary.PostId;
             activeUserName = summary.OtherUserName;
             activePostTitle = summary.PostTitle ?? "";
@@ -564,10 +562,10 @@ namespace TalleZa.Shared.Pages
             PostId = summary.PostId; 
 
             // Load messages using Doc ID
-            currentMessages = await ChatService.GetChatHistoryAsync(currentUser.Id, activeConversationId, summary.PostId, activeChatDocId);
+            currentMessages = await ChatService.GetChatHistoryAsync(currentUser.Id, activeOtherUserId, summary.PostId, activeChatDocId);
             
             // Mark as Read
-            await ChatService.MarkMessagesAsReadAsync(currentUser.Id, activeConversationId, summary.PostId);
+            await ChatService.MarkMessagesAsReadAsync(currentUser.Id, activeOtherUserId, summary.PostId);
             if (!string.IsNullOrEmpty(activeChatDocId))
             {
                 await ChatService.MarkChatAsReadAsync(activeChatDocId, currentUser.Id);
@@ -622,7 +620,7 @@ namespace TalleZa.Shared.Pages
         {
             // currentMessages is kept but no longer rendered. Selecting a conversation replaces
             // it.
-            activeConversationId = null;
+            activeOtherUserId = null;
             activePostId = null;
             activeChatDocId = null;
         }
@@ -644,13 +642,13 @@ namespace TalleZa.Shared.Pages
         private async Task SendMessage()
         {
             // Whitespace-only text, or no open conversation, sends nothing.
-            if (string.IsNullOrWhiteSpace(newMessage) || string.IsNullOrEmpty(activeConversationId))
+            if (string.IsNullOrWhiteSpace(newMessage) || string.IsNullOrEmpty(activeOtherUserId))
                 return;
 
             var msg = new ChatMessage
             {
                 SenderId = currentUser.Id,
-                ReceiverId = activeConversationId,
+                ReceiverId = activeOtherUserId,
                 Message = newMessage,
                 PostId = activePostId,
                 ConversationId = activeChatDocId, 
@@ -675,7 +673,7 @@ namespace TalleZa.Shared.Pages
                 // service has to fill ConversationId on the object it was given for this to work.
                 activeChatDocId = msg.ConversationId;
                 // The open placeholder row takes the id too, so the poll updates it and Delete removes it.
-                var placeholder = conversations.FirstOrDefault(c => c.Id == null && c.OtherUserId == activeConversationId && c.PostId == activePostId);
+                var placeholder = conversations.FirstOrDefault(c => c.Id == null && c.OtherUserId == activeOtherUserId && c.PostId == activePostId);
                 if (placeholder != null) placeholder.Id = activeChatDocId;
             }
 
@@ -706,7 +704,7 @@ namespace TalleZa.Shared.Pages
 
             var complaint = new Complain
             {
-                PostIdOrUserId = activeConversationId, // Reporting the user
+                PostIdOrUserId = activeOtherUserId, // Reporting the user
                 ComplainType = "User",
                 ComplainDetails = reportDetails,
                 UserId_who_complain = currentUser?.Id,
