@@ -149,8 +149,8 @@ namespace TalleZa.Shared.Pages
 
         private async Task HandleLogin()
         {
-            var success = await UserService.LoginAsync(email, password); 
-            if (success != null)
+            var user = await UserService.LoginAsync(email, password); 
+            if (user != null)
             {
                 if (rememberMe)
                 {
