@@ -1,7 +1,7 @@
 namespace TalleZa.Shared.Model
 {
     /// <summary>
-    /// Not referenced by the other shown files.
+    /// Not referenced by any other file.
     /// </summary>
     public class TodoItem
     {

@@ -234,7 +234,7 @@ public class Register : ComponentBase
     /// </summary>
     private async Task HandleRegister()
     {
-        // V-Validation
+        // Validation
         if (string.IsNullOrWhiteSpace(name) || string.IsNullOrWhiteSpace(email) || string.IsNullOrWhiteSpace(password) || string.IsNullOrWhiteSpace(phoneNumber))
         {
             errorMessage = "Please fill in all fields.";
@@ -284,7 +284,7 @@ public class Register : ComponentBase
             // A null result counts as a failure even though nothing was thrown.
             if (result != null)
             {
-                // V-UX Improvement: Success Snackbar/Toast before redirecting
+                // Success snackbar before redirecting
                 Snackbar.Add("Account created successfully!", MudBlazor.Severity.Success);
 
                 // forceLoad false keeps the navigation inside the app, so the snackbar added just
@@ -306,7 +306,7 @@ public class Register : ComponentBase
             }
             else if (ex.Message.Contains("authorized") || ex.Message.Contains("401"))
             {
-                 // T-Technical Detail: Fix Permissions Error by instructing admin/dev
+                 // Tells the admin which collection's permissions to set
                  errorMessage = "Error saving user data. Check permissions for 'users' collection in Appwrite Console (create: any/guests).";
             }
             else
