@@ -102,7 +102,7 @@ namespace TalleZa.Shared.Pages
                 await UserService.UpgradeMembershipAsync(currentUser!.Id);
                 
                 // Record Payment with actual ID and amount
-                var paymentRecord = new TalleZa.Shared.Model.PaymentModel
+                var paymentRecord = new PaymentModel
                 {
                     UserId = currentUser!.Id,
                     Email = currentUser.Email,
@@ -275,7 +275,7 @@ namespace TalleZa.Shared.Pages
 
             try
             {
-                var paymentRecord = new TalleZa.Shared.Model.PaymentModel
+                var paymentRecord = new PaymentModel
                 {
                     UserId = currentUser!.Id,
                     Email = currentUser.Email,
