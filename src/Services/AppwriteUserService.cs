@@ -1,7 +1,6 @@
 using Appwrite;
 using Appwrite.Models;
 using TalleZa.Shared.Model;
-using TalleZa.Shared.Model;
 using User = TalleZa.Shared.Model.User;
 
 namespace TalleZa.Shared.Services;
@@ -462,7 +461,7 @@ public class AppwriteUserService : IUserService
     {
         try
         {
-            var expiry = DateTime.Now.AddDays(30);
+            var expiry = DateTime.Now.AddDays(AppwriteConstants.ExpiryDays);
 
             var data = new Dictionary<string, object>
             {
@@ -662,7 +661,7 @@ public class AppwriteUserService : IUserService
     {
         try
         {
-            var expiry = DateTime.Now.AddDays(30);
+            var expiry = DateTime.Now.AddDays(AppwriteConstants.ExpiryDays);
 
             var data = new Dictionary<string, object>
             {
@@ -707,7 +706,7 @@ public class AppwriteUserService : IUserService
 
             await _appwrite.Databases.CreateDocument(
                 databaseId: AppwriteConstants.DatabaseId,
-                collectionId: "Payments",
+                collectionId: AppwriteConstants.PaymentsCollectionId,
                 documentId: payment.Id,
                 data: data
             );
@@ -789,7 +788,7 @@ public class AppwriteUserService : IUserService
         {
             var result = await _appwrite.Databases.ListDocuments(
                 databaseId: AppwriteConstants.DatabaseId,
-                collectionId: "Payments",
+                collectionId: AppwriteConstants.PaymentsCollectionId,
                 queries: new List<string> { Query.OrderDesc("$createdAt") }
             );
 
