@@ -62,9 +62,9 @@ namespace TalleZa.Shared.Services
             return allPosts;
         }
 
-        public async Task<List<Post>> SearchPostsAsync(string categoryId, string? location, string? query, string? type = null, string? filter1 = null, string? filter2 = null, string? filter3 = null, string? filter4 = null, string? filter5 = null, decimal? minPrice = null, decimal? maxPrice = null, int limit = 100, int offset = 0)
+        public async Task<List<Post>> SearchPostsAsync(string categoryId, string? location, string? searchQuery, string? filterType = null, string? filter1 = null, string? filter2 = null, string? filter3 = null, string? filter4 = null, string? filter5 = null, decimal? minPrice = null, decimal? maxPrice = null, int limit = 100, int offset = 0)
         {
-            int ExpiryDays = -30;
+            int expiryDays = -30;
 
             var queries = new List<string>
             {
@@ -73,7 +73,7 @@ namespace TalleZa.Shared.Services
                 Query.Offset(offset)
             };
             
-            var cutoff = DateTime.UtcNow.AddDays(ExpiryDays).ToString("O");
+            var cutoff = DateTime.UtcNow.AddDays(expiryDays).ToString("O");
             queries.Add(Query.GreaterThan("$createdAt", cutoff));
             queries.Add(Query.NotEqual("VerifyStatus", "Pending"));
 
@@ -83,11 +83,11 @@ namespace TalleZa.Shared.Services
             if (!string.IsNullOrEmpty(location))
                 queries.Add(Query.Search("Location", location));
                 
-            if (!string.IsNullOrEmpty(query))
-                queries.Add(Query.Search("Title", query));
+            if (!string.IsNullOrEmpty(searchQuery))
+                queries.Add(Query.Search("Title", searchQuery));
                 
-            if (!string.IsNullOrEmpty(type))
-                queries.Add(Query.Equal("Type", type));
+            if (!string.IsNullOrEmpty(filterType))
+                queries.Add(Query.Equal("Type", filterType));
                 
             // Filters: Prefer Exact match for 'Make' (Filter4)
             if (!string.IsNullOrEmpty(filter4))
@@ -125,7 +125,7 @@ namespace TalleZa.Shared.Services
                 // Fall back to filtering all posts locally
                 IEnumerable<Post> posts = await GetAllPostsAsync();
 
-                posts = posts.Where(p => p.CreatedAt > DateTime.UtcNow.AddDays(ExpiryDays));
+                posts = posts.Where(p => p.CreatedAt > DateTime.UtcNow.AddDays(expiryDays));
                 posts = posts.Where(p => p.VerifyStatus != "Pending");
 
                 if (!string.IsNullOrEmpty(categoryId))
@@ -134,11 +134,11 @@ namespace TalleZa.Shared.Services
                 if (!string.IsNullOrEmpty(location))
                     posts = posts.Where(p => p.Location.Contains(location!, StringComparison.InvariantCultureIgnoreCase));
 
-                if (!string.IsNullOrEmpty(query))
-                    posts = posts.Where(p => p.Title.Contains(query!, StringComparison.InvariantCultureIgnoreCase) || p.Description.Contains(query!, StringComparison.InvariantCultureIgnoreCase));
+                if (!string.IsNullOrEmpty(searchQuery))
+                    posts = posts.Where(p => p.Title.Contains(searchQuery!, StringComparison.InvariantCultureIgnoreCase) || p.Description.Contains(searchQuery!, StringComparison.InvariantCultureIgnoreCase));
 
-                if (!string.IsNullOrEmpty(type))
-                    posts = posts.Where(p => p.Type == type);
+                if (!string.IsNullOrEmpty(filterType))
+                    posts = posts.Where(p => p.Type == filterType);
 
                 if (!string.IsNullOrEmpty(filter1))
                     posts = posts.Where(p => p.Filter1 != null && p.Filter1.Contains(filter1!, StringComparison.InvariantCultureIgnoreCase));
