@@ -8,19 +8,6 @@ using SkiaSharp;
 
 namespace SixLabors.ImageSharp.Drawing.Processing
 {
-    public class RichTextOptions
-    {
-        public RichTextOptions(Font font)
-        {
-            Font = font;
-        }
-
-        public Font Font { get; set; }
-        public PointF Origin { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; }
-        public VerticalAlignment VerticalAlignment { get; set; }
-    }
-
     public static class DrawTextExtensions
     {
         /// <summary>Draws the text with its top-left corner at location.</summary>
