@@ -22,7 +22,7 @@ namespace TalleZa.Shared.Services
         Task BlockChatAsync(string conversationId);
         Task DeleteChatAsync(string conversationId);
         /// <summary>
-        /// A null sinceTime presumably means no lower bound on time.
+        /// A null sinceTime means no lower bound on time.
         /// </summary>
         Task<List<ConversationSummary>> GetUpdatedConversationsAsync(string userId, DateTime? sinceTime);
         Task MarkChatAsReadAsync(string conversationId, string userId);
