@@ -12,7 +12,6 @@ namespace TalleZa.Shared.Services
     public class AppwritePostService : IPostService
     {
         private readonly AppwriteService _appwrite;
-        private List<Category>? _categories;
 
         public AppwritePostService(AppwriteService appwrite)
         {
